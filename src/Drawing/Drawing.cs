@@ -77,7 +77,7 @@ namespace Eldenex.Drawing
 			List<PointF> _points=new List<PointF>();
 			foreach( IShape2D s in x)
 			{
-				Polygon2D p=(Polygon2D)s;
+				IPointShape2D p=(IPointShape2D)s;
 				_points.AddRange(p.Points);
 			}
 			return OrientedBoundingRect.FromPoints(_points);

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Eldenex.Collections;
 using Eldenex.Drawing.Drawing2D;
-using Eldenex.Drawing.Geometry2D;
 
 namespace Eldenex.Drawing
 {

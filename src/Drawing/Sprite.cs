@@ -271,7 +271,7 @@ namespace Eldenex.Drawing
 			for(int y = 0; y < _imageLocation.Height; ++y)
 			{
 				//get row pointer
-				uint* row = (uint*)((uint)spriteStart + pitch * y);
+				uint* row = (uint*)(spriteStart + pitch * y);
 
 				int hitMapIndex = width * y;
 

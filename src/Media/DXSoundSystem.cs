@@ -445,7 +445,7 @@ namespace Eldenex.Media
                                 // bitsPerSample at zero, so this division throws
                                 // DivideByZeroException.
                                 Int32 frames = (Int32)(chunkSize / bitsPerSample);
-                                Byte[] data = reader.ReadBytes(checked(frames*format.BytesPerSample));
+                                Byte[] data = reader.ReadBytes(checked(frames*format.BytesPerSample*format.Channels));
                                 Create(data, format);
                                 totalSamples = checked(totalSamples + frames);
                             }
@@ -747,9 +747,37 @@ namespace Eldenex.Media
             {
             }
 
+            /// <summary>
+            /// Writes everything captured so far as a PCM RIFF/WAVE file in the capture format:
+            /// a 44-byte header (fmt chunk of 16 bytes, then the data chunk) and the data.
+            /// </summary>
             public override void Save(Stream stream)
             {
-                throw new Exception("The method or operation is not implemented.");
+                WaveFormat format = SoundSystem.CaptureFormat;
+                byte[] data;
+                lock (Stream)
+                {
+                    data = Stream.ToArray();
+                }
+                Int16 blockAlign = checked((Int16)( format.Channels * format.BytesPerSample ));
+
+                BinaryWriter writer = new BinaryWriter(stream);
+                writer.Write(0x46464952u); // "RIFF"
+                writer.Write(checked(36 + data.Length));
+                writer.Write(0x45564157u); // "WAVE"
+                writer.Write(0x20746D66u); // "fmt "
+                writer.Write(16);
+                writer.Write((UInt16)1); // PCM
+                writer.Write(checked((UInt16)format.Channels));
+                writer.Write(format.SamplesPerSecond);
+                writer.Write(checked(format.SamplesPerSecond * blockAlign));
+                writer.Write(blockAlign);
+                writer.Write(checked((Int16)( format.BytesPerSample * 8 )));
+                writer.Write(0x61746164u); // "data"
+                writer.Write(data.Length);
+                writer.Write(data);
+                // Not closed, so the caller's stream stays open.
+                writer.Flush();
             }
 
             /// <summary>

@@ -14,6 +14,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Eldenex.Collections;
 using Eldenex.Drawing.Drawing3D;
+using Eldenex.Drawing.SceneManagement;
 using Eldenex.IO;
 using Eldenex.Media;
 

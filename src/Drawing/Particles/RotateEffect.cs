@@ -55,7 +55,7 @@ namespace Eldenex.Drawing.Particles
 		/// <param name="particle"></param> 
 		public override Matrix GetPosition( FastRand rand, Emitter entity, int particle )
 		{
-			float random = rand.GetNextValue(-1,1);
+			float random = rand.GetNextValue(-1f,1f);
 			// The angle is in revolutions: rate 0.5, variation 1, a drawn value of 1 and age 2 s
 			// give one full turn. With variation 1, drawn values from -1 to 1 let particles spin
 			// either way.

@@ -1,0 +1,64 @@
+/*
+ * The Shape2D queries of SegmentedLineF. A line has no inside: it contains only the points on
+ * it and triangulates to an empty mesh.
+ */
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using Eldenex.Drawing.Drawing2D;
+using Eldenex.Drawing.Drawing3D;
+
+namespace Eldenex.Drawing
+{
+	public partial class SegmentedLineF
+	{
+		/// <summary>
+		/// The segments between consecutive points; a closed line repeats its first point, so it
+		/// needs no extra closing segment.
+		/// </summary>
+		public IList<LineF2D> GetLineSegments()
+		{
+			List<LineF2D> ret = new List<LineF2D>();
+			for (int i = 1; i < _points.Count; i++)
+				ret.Add(new LineF2D(_points[i - 1], _points[i]));
+			return ret;
+		}
+
+		public override Mesh Triangulate()
+		{
+			return new Mesh();
+		}
+
+		public override bool Contains(PointF p)
+		{
+			return _points.Contains(p) || GetLineSegments().Any(l => l.DistanceTo(p) == 0);
+		}
+
+		public override float Contains(IShape2D shape)
+		{
+			return FractionInside(shape);
+		}
+
+		public override bool CompletelyContains(IShape2D region)
+		{
+			return PointsOf(region).All(Contains);
+		}
+
+		public override bool Touches(IShape2D s)
+		{
+			return TouchesByPoints(s);
+		}
+
+		public override float DistanceSquaredTo(IShape2D shape)
+		{
+			return DistanceSquaredByPoints(shape);
+		}
+
+		// Screen coordinates: Y grows downwards, so "above" means a smaller Y.
+		public override bool IsAbove(PointF p) { return _points.All(q => q.Y < p.Y); }
+		public override bool IsBelow(PointF p) { return _points.All(q => q.Y > p.Y); }
+		public override bool IsLeftOf(PointF p) { return _points.All(q => q.X < p.X); }
+		public override bool IsRightOf(PointF p) { return _points.All(q => q.X > p.X); }
+	}
+}
