@@ -91,26 +91,16 @@ namespace Microsoft.DirectX.Direct3D
 		[StructLayout(LayoutKind.Sequential)]
 		public struct PositionColored
 		{
-			public const VertexFormats Format = VertexFormats.Position | VertexFormats.Diffuse;
 			public float X;
 			public float Y;
 			public float Z;
 			/// <summary>ARGB, as Color.ToArgb gives it.</summary>
 			public int Color;
-
-			public PositionColored(float x, float y, float z, int color)
-			{
-				X = x;
-				Y = y;
-				Z = z;
-				Color = color;
-			}
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
 		public struct PositionColoredTextured
 		{
-			public const VertexFormats Format = VertexFormats.Position | VertexFormats.Diffuse | VertexFormats.Texture1;
 			public float X;
 			public float Y;
 			public float Z;

@@ -3,10 +3,15 @@
  * sources call. The device is made on a Windows Forms control but draws nothing: it keeps its
  * render, texture-stage and sampler states, transforms, textures, stream source, viewport and
  * render target, a back buffer whose pixels Clear fills, and a list of the draw calls made since
- * the last BeginScene. It never loses itself, so CheckCooperativeLevel reports success.
+ * the last BeginScene. It never loses itself, so CheckCooperativeLevel reports success, unless a
+ * test sets CooperativeLevel (added for tests: a lost device's Present throws DeviceLostException
+ * and CheckCooperativeLevel reports that level until Reset). When the window it was made on
+ * resizes, it raises DeviceResizing and, unless a handler cancels, takes the window's client size
+ * as its back buffer's.
  */
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -68,30 +73,31 @@ namespace Microsoft.DirectX.Direct3D
 	}
 
 	/// <summary>
-	/// One DrawPrimitives call with the stream, vertex format and stage-0 texture it drew with.
+	/// One DrawPrimitives call with the stream and stage-0 texture it drew with.
 	/// </summary>
 	public class DrawCall
 	{
 		public readonly PrimitiveType PrimitiveType;
-		public readonly int StartVertex;
 		public readonly int PrimitiveCount;
 		public readonly VertexBuffer Stream;
-		public readonly VertexFormats VertexFormat;
 		public readonly Texture Texture;
 
-		internal DrawCall(PrimitiveType type, int startVertex, int count, VertexBuffer stream, VertexFormats format, Texture texture)
+		internal DrawCall(PrimitiveType type, int count, VertexBuffer stream, Texture texture)
 		{
 			PrimitiveType = type;
-			StartVertex = startVertex;
 			PrimitiveCount = count;
 			Stream = stream;
-			VertexFormat = format;
 			Texture = texture;
 		}
 	}
 
 	public class Device
 	{
+		/// <summary>
+		/// Set by a test to lose the device; Reset brings it back to Success.
+		/// </summary>
+		public ResultCode CooperativeLevel { get; set; }
+
 		/// <summary>
 		/// Texture stages and samplers the device keeps.
 		/// </summary>
@@ -115,7 +121,21 @@ namespace Microsoft.DirectX.Direct3D
 				SamplerState[i] = new SamplerStageStates();
 			}
 			Reset(presentationParameters);
+			renderWindow.Resize += delegate
+			{
+				CancelEventArgs e = new CancelEventArgs();
+				if (DeviceResizing != null)
+					DeviceResizing(this, e);
+				if (e.Cancel)
+					return;
+				PresentParameters p = PresentationParameters;
+				p.BackBufferWidth = renderWindow.ClientSize.Width;
+				p.BackBufferHeight = renderWindow.ClientSize.Height;
+				Reset(p);
+			};
 		}
+
+		public event CancelEventHandler DeviceResizing;
 
 		public RenderStateManager RenderState { get; } = new RenderStateManager();
 		public TextureStageStates[] TextureState { get; } = new TextureStageStates[Stages];
@@ -144,12 +164,13 @@ namespace Microsoft.DirectX.Direct3D
 			int height = _presentParams.BackBufferHeight;
 			_backBuffer = new Surface(new NativeMemory(width * height * 4), width, height);
 			_renderTarget = _backBuffer;
+			CooperativeLevel = ResultCode.Success;
 		}
 
 		public bool CheckCooperativeLevel(out int result)
 		{
-			result = (int)ResultCode.Success;
-			return true;
+			result = (int)CooperativeLevel;
+			return CooperativeLevel == ResultCode.Success;
 		}
 
 		public Surface GetBackBuffer(int swapChain, int backBuffer, BackBufferType type)
@@ -175,11 +196,6 @@ namespace Microsoft.DirectX.Direct3D
 			_textures[stage] = texture;
 		}
 
-		public Texture GetTexture(int stage)
-		{
-			return _textures[stage];
-		}
-
 		public void SetTransform(TransformType state, Matrix matrix)
 		{
 			_transforms[state] = matrix;
@@ -201,7 +217,7 @@ namespace Microsoft.DirectX.Direct3D
 
 		public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount)
 		{
-			DrawCalls.Add(new DrawCall(primitiveType, startVertex, primitiveCount, _stream, VertexFormat, _textures[0]));
+			DrawCalls.Add(new DrawCall(primitiveType, primitiveCount, _stream, _textures[0]));
 		}
 
 		/// <summary>
@@ -232,6 +248,10 @@ namespace Microsoft.DirectX.Direct3D
 
 		public void Present()
 		{
+			if (CooperativeLevel != ResultCode.Success)
+			{
+				throw new DeviceLostException();
+			}
 		}
 	}
 }

@@ -120,14 +120,8 @@ namespace Microsoft.DirectX.Direct3D
 
 		public VertexBuffer(Type vertexType, int numVerts, Device device, Usage usage, VertexFormats vertexFormat, Pool pool)
 		{
-			VertexType = vertexType;
 			_data = new NativeMemory(numVerts * Marshal.SizeOf(vertexType));
 		}
-
-		/// <summary>
-		/// The vertex struct the buffer was made for, so its bytes can be read back as vertices.
-		/// </summary>
-		public Type VertexType { get; }
 
 		public bool Disposed { get; private set; }
 

@@ -40,8 +40,6 @@ namespace Eldenex.Drawing
 		public static Angle operator -(Angle a, Angle b) { return FromRadians(a._radians - b._radians); }
 		public static bool operator <(Angle a, Angle b) { return a._radians < b._radians; }
 		public static bool operator >(Angle a, Angle b) { return a._radians > b._radians; }
-		public static bool operator <=(Angle a, Angle b) { return a._radians <= b._radians; }
-		public static bool operator >=(Angle a, Angle b) { return a._radians >= b._radians; }
 		public static bool operator ==(Angle a, Angle b) { return a._radians == b._radians; }
 		public static bool operator !=(Angle a, Angle b) { return a._radians != b._radians; }
 

@@ -417,6 +417,7 @@ namespace Eldenex.Drawing
 				CreateFlags.SoftwareVertexProcessing |
 				CreateFlags.FpuPreserve,
 				_presentParams.Clone() as PresentParameters);
+			this._device.DeviceResizing += new System.ComponentModel.CancelEventHandler(DeviceResizing);
 			SetupDevice();
 			if (!_windowed)
 			{

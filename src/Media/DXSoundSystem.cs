@@ -306,12 +306,14 @@ namespace Eldenex.Media
 
             /// <summary>
             /// Used by Clone: makes a new buffer from the source buffer on the same device and
-            /// copies its loop flag and raw volume, so the copy plays on its own.
+            /// copies its loop flag, volume, mute and raw volume, so the copy plays on its own.
             /// </summary>
             private DXSound( DXSound sound )
             {
                 _owner = sound._owner;
                 Loop = sound.Loop;
+                Volume = sound.Volume;
+                Mute = sound.Mute;
 
                 _buffer = sound._buffer.Clone( _owner._device );
                 _buffer.Volume = sound._buffer.Volume;

@@ -39,12 +39,12 @@ namespace Eldenex.Media
 		}
 
 		/// <summary>
-		/// Bytes of PCM that last the given time, a whole number of frames: 0.5 seconds of 16-bit
-		/// mono at 16000 Hz is 8000 frames, 16000 bytes.
+		/// Bytes of PCM that last the given time, the nearest whole number of frames (TotalSeconds
+		/// can fall just short): 0.5 seconds of 16-bit mono at 16000 Hz is 8000 frames, 16000 bytes.
 		/// </summary>
 		public int TimeToBytes(TimeSpan time)
 		{
-			int frames = checked((int)(time.TotalSeconds * _samplesPerSecond));
+			int frames = checked((int)Math.Round(time.TotalSeconds * _samplesPerSecond));
 			return checked(frames * _channels * _bytesPerSample);
 		}
 	}

@@ -11,7 +11,7 @@ namespace Eldenex.Drawing.Animation
 	{
 		public class Key
 		{
-			public float Time { get; set; }
+			public float Time { get; private set; }
 
 			public T Value { get; set; }
 

@@ -3,7 +3,8 @@
  * bounding box taken from them. The vertex array is built lazily from the mesh and the
  * local-to-world matrix on first use. A dirty notification drops both caches, so drawing and
  * screen bounds follow the current transform. Texture changes go through the mesh, which either
- * swaps one texture element for another or projects a new one onto the vertices.
+ * swaps one texture element for another or projects a new one onto the vertices; either drops
+ * the cached vertices, so the next draw takes the new texture coordinates.
  */
 using System;
 using System.Drawing;
@@ -106,12 +107,14 @@ namespace Eldenex.Drawing.Drawing3D
 			if (element != _texture) {
 				_mesh.SwitchTextures(_texture, element);
 				_texture = element;
+				_polyVerts = null;
 			}
 		}
 
 		public void ProjectTexture(TextureElement element) {
 			_texture = element;
 			this.Mesh.ProjectTexture(element);
+			_polyVerts = null;
 		}
 		
 		public override Box3F GetScreenBoundingBox()

@@ -471,10 +471,11 @@ namespace Eldenex.Drawing.Particles
 
 			Effect.Simulate( this, deltaT );
 
-			// Once a finite EmmisionTime is exceeded, emission stops and the age returns to zero,
-			// so setting Emitting again replays the delay and the window from the start.
+			// Once the window of a finite EmmisionTime after the delay has passed, emission stops
+			// and the age returns to zero, so setting Emitting again replays the delay and the
+			// window from the start.
 			if( Emitting && Effect.EmmisionTime > TimeSpan.Zero &&
-				_emitterAge > Effect.EmmisionTime )
+				_emitterAge > Effect.EmmisionTime + Effect.EmmisionDelay )
 			{
 				Emitting = false;
 				_emitterAge = TimeSpan.Zero;

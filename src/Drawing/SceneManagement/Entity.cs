@@ -37,12 +37,6 @@ namespace Eldenex.Drawing.SceneManagement
 				base.InsertItem(index, item);
 				item.SetParent(_owner);
 			}
-
-			protected override void RemoveItem(int index)
-			{
-				this[index].SetParent(null);
-				base.RemoveItem(index);
-			}
 		}
 
 		private Entity _parent;
@@ -371,7 +365,9 @@ namespace Eldenex.Drawing.SceneManagement
 		public void Tick(Game game, TimeSpan deltaT)
 		{
 			// The head is started, then ticked unless starting completed it; a completed state is
-			// ended and the next one runs in the same tick.
+			// ended and the next one starts in the same tick, but the tick's time goes to one
+			// state only, so a state started after another one ended waits for the next tick.
+			bool ticked = false;
 			while (_states.Count > 0)
 			{
 				State state = _states[0];
@@ -382,7 +378,10 @@ namespace Eldenex.Drawing.SceneManagement
 				}
 				if (!state.Complete)
 				{
+					if (ticked)
+						break;
 					state.Tick(game, this, deltaT);
+					ticked = true;
 					if (!state.Complete)
 						break;
 				}
