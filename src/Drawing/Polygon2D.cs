@@ -66,11 +66,6 @@ namespace Eldenex.Drawing
 			return inside;
 		}
 
-		public override float Contains(IShape2D shape)
-		{
-			return FractionInside(shape);
-		}
-
 		/// <summary>
 		/// Every point of region lies inside and no outline of region meets this one.
 		/// </summary>
@@ -78,22 +73,6 @@ namespace Eldenex.Drawing
 		{
 			return PointsOf(region).All(Contains) && !EdgesMeet(this, region);
 		}
-
-		public override bool Touches(IShape2D s)
-		{
-			return TouchesByPoints(s);
-		}
-
-		public override float DistanceSquaredTo(IShape2D shape)
-		{
-			return DistanceSquaredByPoints(shape);
-		}
-
-		// Screen coordinates: Y grows downwards, so "above" means a smaller Y.
-		public override bool IsAbove(PointF p) { return _points.All(q => q.Y < p.Y); }
-		public override bool IsBelow(PointF p) { return _points.All(q => q.Y > p.Y); }
-		public override bool IsLeftOf(PointF p) { return _points.All(q => q.X < p.X); }
-		public override bool IsRightOf(PointF p) { return _points.All(q => q.X > p.X); }
 
 		public override void Transform(Matrix mat)
 		{

@@ -35,30 +35,9 @@ namespace Eldenex.Drawing
 			return _points.Contains(p) || GetLineSegments().Any(l => l.DistanceTo(p) == 0);
 		}
 
-		public override float Contains(IShape2D shape)
-		{
-			return FractionInside(shape);
-		}
-
 		public override bool CompletelyContains(IShape2D region)
 		{
 			return PointsOf(region).All(Contains);
 		}
-
-		public override bool Touches(IShape2D s)
-		{
-			return TouchesByPoints(s);
-		}
-
-		public override float DistanceSquaredTo(IShape2D shape)
-		{
-			return DistanceSquaredByPoints(shape);
-		}
-
-		// Screen coordinates: Y grows downwards, so "above" means a smaller Y.
-		public override bool IsAbove(PointF p) { return _points.All(q => q.Y < p.Y); }
-		public override bool IsBelow(PointF p) { return _points.All(q => q.Y > p.Y); }
-		public override bool IsLeftOf(PointF p) { return _points.All(q => q.X < p.X); }
-		public override bool IsRightOf(PointF p) { return _points.All(q => q.X > p.X); }
 	}
 }

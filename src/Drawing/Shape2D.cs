@@ -1,6 +1,6 @@
 /*
- * Base of the 2D shapes. Besides the abstract queries, it holds the tests that point shapes
- * share: they read the points and segments of any shape, a group's through its members.
+ * Base of the 2D shapes. Point shapes share its queries, which read the points and segments of
+ * any shape, a group's through its members; a group overrides them.
  */
 using System;
 using System.Collections.Generic;
@@ -19,15 +19,8 @@ namespace Eldenex.Drawing
 		public abstract float Area { get; }
 		public abstract Mesh Triangulate();
 		public abstract void Transform(Matrix mat);
-		public abstract bool Touches(IShape2D s);
-		public abstract bool IsAbove(PointF p);
-		public abstract bool IsBelow(PointF p);
-		public abstract bool IsLeftOf(PointF p);
-		public abstract bool IsRightOf(PointF p);
-		public abstract float DistanceSquaredTo(IShape2D shape);
 		public abstract bool CompletelyContains(IShape2D region);
 		public abstract bool Contains(PointF p);
-		public abstract float Contains(IShape2D shape);
 		public abstract object Clone();
 
 		/// <summary>
@@ -82,7 +75,7 @@ namespace Eldenex.Drawing
 		/// <summary>
 		/// The shapes touch when their outlines meet or one holds a point of the other.
 		/// </summary>
-		protected bool TouchesByPoints(IShape2D s)
+		public virtual bool Touches(IShape2D s)
 		{
 			return EdgesMeet(this, s) || PointsOf(s).Any(Contains) || PointsOf(this).Any(s.Contains);
 		}
@@ -91,7 +84,7 @@ namespace Eldenex.Drawing
 		/// 0 for shapes that touch, else the smallest squared distance from a point of one to a
 		/// segment of the other.
 		/// </summary>
-		protected float DistanceSquaredByPoints(IShape2D s)
+		public virtual float DistanceSquaredTo(IShape2D s)
 		{
 			if (Touches(s))
 				return 0;
@@ -105,10 +98,19 @@ namespace Eldenex.Drawing
 			return min * min;
 		}
 
-		protected float FractionInside(IShape2D s)
+		/// <summary>
+		/// The share of the shape's points that lie inside this one.
+		/// </summary>
+		public virtual float Contains(IShape2D s)
 		{
 			IList<PointF> points = PointsOf(s);
 			return (float)points.Count(Contains) / points.Count;
 		}
+
+		// Screen coordinates: Y grows downwards, so "above" means a smaller Y.
+		public virtual bool IsAbove(PointF p) { return PointsOf(this).All(q => q.Y < p.Y); }
+		public virtual bool IsBelow(PointF p) { return PointsOf(this).All(q => q.Y > p.Y); }
+		public virtual bool IsLeftOf(PointF p) { return PointsOf(this).All(q => q.X < p.X); }
+		public virtual bool IsRightOf(PointF p) { return PointsOf(this).All(q => q.X > p.X); }
 	}
 }
