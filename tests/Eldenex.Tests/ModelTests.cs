@@ -81,7 +81,7 @@ namespace Eldenex.Tests
 				var arm = (ModelEntity.JointEntity)toy.GetBone("arm");
 				var body = (ModelEntity.JointEntity)toy.GetBone("body");
 				var hat = (ModelEntity.JointEntity)toy.GetBone("hat");
-				Assert.Same(body, arm.Parent);
+				Assert.Contains(arm, body.Children);
 				Assert.Equal(15, hat.LocalToWorld.M41);
 				Assert.Null(hat.Texture);
 				Assert.Equal(1, hat.Mesh.Verticies[1].Tu);

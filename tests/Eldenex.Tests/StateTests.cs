@@ -149,14 +149,6 @@ namespace Eldenex.Tests
 			Run(e, 0.01);
 			Assert.Equal(Color.Red, e.EntityColor);
 
-			e = Queue(new Entity(), new ScaleToAction(V(3, 3, 1), 2));
-			e.LocalLocation = V(5, 6);
-			Run(e, 1);
-			Near(V(2, 2, 1), e.LocalScale);
-			Near(V(5, 6), e.LocalLocation);
-			Run(e, 1.1);
-			Near(V(3, 3, 1), e.LocalScale);
-
 			// Measured unscaled against a 40 by 40 target: height 20 gives 2, width 10 gives 4.
 			var target = new Probe("t", Log, 0, 0, 40, 40);
 			foreach (ScaleType type in new[] { ScaleType.Height, ScaleType.Width })

@@ -58,11 +58,6 @@ namespace Eldenex.Drawing.SceneManagement
 			get { return _children; }
 		}
 
-		public Entity Parent
-		{
-			get { return _parent; }
-		}
-
 		public bool Visible { get; set; }
 
 		/// <summary>
