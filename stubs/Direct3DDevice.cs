@@ -6,8 +6,8 @@
  * the last BeginScene. It never loses itself, so CheckCooperativeLevel reports success, unless a
  * test sets CooperativeLevel (added for tests: a lost device's Present throws DeviceLostException
  * and CheckCooperativeLevel reports that level until Reset). When the window it was made on
- * resizes, it raises DeviceResizing and, unless a handler cancels, takes the window's client size
- * as its back buffer's.
+ * resizes, it raises DeviceResizing and keeps its back buffer as it is (Present would stretch it
+ * to the window).
  */
 using System;
 using System.Collections.Generic;
@@ -123,15 +123,8 @@ namespace Microsoft.DirectX.Direct3D
 			Reset(presentationParameters);
 			renderWindow.Resize += delegate
 			{
-				CancelEventArgs e = new CancelEventArgs();
 				if (DeviceResizing != null)
-					DeviceResizing(this, e);
-				if (e.Cancel)
-					return;
-				PresentParameters p = PresentationParameters;
-				p.BackBufferWidth = renderWindow.ClientSize.Width;
-				p.BackBufferHeight = renderWindow.ClientSize.Height;
-				Reset(p);
+					DeviceResizing(this, new CancelEventArgs());
 			};
 		}
 

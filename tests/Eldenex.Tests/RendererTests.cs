@@ -144,6 +144,11 @@ namespace Eldenex.Tests
 			renderer.EndScene(true);
 			Assert.Equal(Color.Red.ToArgb(), Pixel(page, 99, 49));
 			Assert.Equal(Color.Blue.ToArgb(), Pixel(renderer.GetScreenToSprite(new Size(8, 8)).TexturePage, 1, 1));
+			// A windowed resize keeps the back buffer that the Renderer draws into.
+			form.ClientSize = new Size(500, 400);
+			renderer.RestoreTarget();
+			renderer.Clear(Color.Lime);
+			Assert.Equal(Color.Lime.ToArgb(), renderer.GetScreenShot().GetPixel(1, 1).ToArgb());
 			form.Close();
 		}
 
