@@ -35,48 +35,56 @@ namespace Eldenex.Media
 
 		/// <summary>
 		/// Takes its length from a RIFF/WAVE stream: the data chunk's size over the fmt chunk's
-		/// bytes per second. Any other stream gives a length of zero.
+		/// bytes per second. Any other stream, or one that ends before the data chunk's header,
+		/// gives a length of zero.
 		/// </summary>
 		public NullSound(Stream stream)
 		{
 			BinaryReader reader = new BinaryReader(stream);
 
-			// "RIFF", size, "WAVE"
-			if (reader.ReadUInt32() != 0x46464952u)
+			try
 			{
-				return;
-			}
-			long endWavPos = reader.ReadInt32() + reader.BaseStream.Position;
-			if (reader.ReadUInt32() != 0x45564157u)
-			{
-				return;
-			}
-
-			Int32 averageBytesPerSecond = 0;
-			while (reader.BaseStream.Position + 8 <= endWavPos)
-			{
-				UInt32 chunkType = reader.ReadUInt32();
-				Int32 chunkSize = reader.ReadInt32();
-				long endChunkPos = reader.BaseStream.Position + chunkSize;
-
-				// fmt: format tag, channels, samples per second, then average bytes per second
-				if (chunkType == 0x20746D66)
+				// "RIFF", size, "WAVE"
+				if (reader.ReadUInt32() != 0x46464952u)
 				{
-					reader.ReadUInt16();
-					reader.ReadUInt16();
-					reader.ReadInt32();
-					averageBytesPerSecond = reader.ReadInt32();
-				}
-				// data
-				else if (chunkType == 0x61746164)
-				{
-					if (averageBytesPerSecond > 0)
-					{
-						_totalTime = TimeSpan.FromSeconds(chunkSize / (double)averageBytesPerSecond);
-					}
 					return;
 				}
-				reader.BaseStream.Position = endChunkPos;
+				long endWavPos = reader.ReadInt32() + reader.BaseStream.Position;
+				if (reader.ReadUInt32() != 0x45564157u)
+				{
+					return;
+				}
+
+				Int32 averageBytesPerSecond = 0;
+				while (reader.BaseStream.Position + 8 <= endWavPos)
+				{
+					UInt32 chunkType = reader.ReadUInt32();
+					Int32 chunkSize = reader.ReadInt32();
+					long endChunkPos = reader.BaseStream.Position + chunkSize;
+
+					// fmt: format tag, channels, samples per second, then average bytes per second
+					if (chunkType == 0x20746D66)
+					{
+						reader.ReadUInt16();
+						reader.ReadUInt16();
+						reader.ReadInt32();
+						averageBytesPerSecond = reader.ReadInt32();
+					}
+					// data
+					else if (chunkType == 0x61746164)
+					{
+						if (averageBytesPerSecond > 0)
+						{
+							_totalTime = TimeSpan.FromSeconds(chunkSize / (double)averageBytesPerSecond);
+						}
+						return;
+					}
+					reader.BaseStream.Position = endChunkPos;
+				}
+			}
+			catch (EndOfStreamException)
+			{
+				// Cut short: the length found so far stands.
 			}
 		}
 

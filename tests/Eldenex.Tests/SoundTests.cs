@@ -60,9 +60,14 @@ namespace Eldenex.Tests
 			Assert.ThrowsAny<Exception>(() => Sys.LoadSound(new MemoryStream(new byte[] { 0x52, 0x49, 0x46, 0x46, 100, 0, 0, 0 })));
 
 			// The ResourceManager falls back to a NullSound whose length comes from the header.
-			Sound fallback = NewGame(new Dictionary<string, byte[]> { { "Sounds/Bad.wav", adpcm } }).ResourceManager.LoadSound("sounds\\bad.wav");
+			byte[] cut = new byte[30];
+			Array.Copy(adpcm, cut, cut.Length);
+			ResourceManager rm = NewGame(new Dictionary<string, byte[]> { { "Sounds/Bad.wav", adpcm }, { "cut.wav", cut } }).ResourceManager;
+			Sound fallback = rm.LoadSound("sounds\\bad.wav");
 			Assert.IsType<NullSound>(fallback);
 			Assert.Equal(0.2, fallback.TotalTime.TotalSeconds, 6);
+			// A header cut short gives the length found so far.
+			Assert.Equal(TimeSpan.Zero, Assert.IsType<NullSound>(rm.LoadSound("cut.wav")).TotalTime);
 		}
 
 		[Fact]
