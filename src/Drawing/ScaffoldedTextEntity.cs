@@ -137,14 +137,12 @@ namespace Eldenex.Drawing
 		/// </summary>
 		protected override Box3F GetBoundingBox()
 		{
-			// The box starts at the local position and uses the unscaled text size. HitTest
-			// instead uses the world position and the current animated scale.
+			// The box starts at the entity's origin, in its own space, and uses the unscaled text
+			// size. HitTest instead uses the world position and the current animated scale.
 			if (_text != "")
 			{
 				Size s = Font.MeasureText(_text);
-				Box3F b = new Box3F(new Vector3(LocalX, 
-												LocalY, 
-												LocalZ), 
+				Box3F b = new Box3F(new Vector3(0, 0, 0), 
 												new Vector3(s.Width, 
 															s.Height, 
 															0));

@@ -104,6 +104,8 @@ namespace Eldenex.Tests
 			Game game = NewGame(out form);
 			int started = 0, stopped = 0;
 			var word = Word(game, "Cat!");
+			Box3F box = word.ScreenBoundingBox;
+			Assert.Equal(new[] { 100f, 50, word.Font.MeasureText("Cat!").Width }, new[] { box.Left, box.Top, box.Width });
 			word.ScaffoldStarted += (s, e) => started++;
 			word.ScaffoldStopped += (s, e) => stopped++;
 			var cat = word.SoundPlaying;
