@@ -115,8 +115,8 @@ namespace Eldenex.Drawing
 				sourceRect.Top > _imageLocation.Bottom)
 				return;
 
-			// offx and offy keep the visible region's corner only when the source starts before
-			// it, otherwise 0. Example: a 64x64 frame, visible region (10,5,40,50) and the default
+			// offx and offy are how far the source starts before the visible region, otherwise 0.
+			// Example: a 64x64 frame, visible region (10,5,40,50) and the default
 			// source: ssx = -10, so w = 54 and offx = 10, then the right clip cuts w to 40;
 			// likewise h ends at 50 and offy at 5, giving a 40x50 quad at (10,5).
 			int offx = _imageLocation.Left;
@@ -129,6 +129,7 @@ namespace Eldenex.Drawing
 			//fix sourceRect if it's out of bounds
 			if(ssx < 0)
 			{
+				offx = -ssx;
 				w += ssx;
 				ssx = 0;
 			}
@@ -137,6 +138,7 @@ namespace Eldenex.Drawing
 
 			if(ssy < 0)
 			{
+				offy = -ssy;
 				h += ssy;
 				ssy = 0;
 			}

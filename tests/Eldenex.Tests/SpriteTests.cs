@@ -48,6 +48,10 @@ namespace Eldenex.Tests
 			v = DrawOne(renderer, () => sprite.Draw(renderer, at, Color.Green, false, false, new Rectangle(0, 0, 30, 20)));
 			AssertCorner(v[0], 209.5f, 104.5f, 100, 20);
 			AssertCorner(v[4], 229.5f, 119.5f, 120, 35);
+			// A source one pixel before the region puts the region one pixel in.
+			v = DrawOne(renderer, () => sprite.Draw(renderer, at, Color.Green, false, false, new Rectangle(9, 0, 30, 20)));
+			AssertCorner(v[0], 200.5f, 104.5f, 100, 20);
+			AssertCorner(v[4], 229.5f, 119.5f, 129, 35);
 			v = DrawOne(renderer, () => sprite.Draw(renderer, at, Color.Green, false, false, new Rectangle(20, 10, 100, 100)));
 			AssertCorner(v[0], 199.5f, 99.5f, 110, 25);
 			AssertCorner(v[4], 229.5f, 144.5f, 140, 70);
