@@ -52,12 +52,14 @@ namespace Eldenex.Drawing
 		
 		public TextureElement() {}
 		/// <summary>
-		/// The location is measured in page pixels, since UVSpace divides it by the page size.
+		/// The location is measured in page pixels, since UVSpace divides it by the page size; its
+		/// corner is the element's offset on the page.
 		/// </summary>
 		public TextureElement(TexturePage Texture, Rectangle location)
 		{
 			_texture  = Texture;
 			_imageLocation = location;
+			_textureOffset = location.Location;
 		}
 	}
 }

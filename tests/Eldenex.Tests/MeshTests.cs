@@ -97,6 +97,7 @@ namespace Eldenex.Tests
 
 			tall.SwitchTextures(a, b);
 			RectangleF uvb = b.UVSpace;
+			Assert.Equal(new RectangleF(63.5f / 128, 63.5f / 128, 0.25f, 0.25f), uvb);
 			Assert.Equal(uvb.X + 0.75f * uvb.Width, tall.Verticies[2].Tu, 5);
 			Assert.Equal(uvb.Y + uvb.Height, tall.Verticies[2].Tv, 5);
 			Assert.Equal(uvb.Y, tall.Verticies[0].Tv, 5);
