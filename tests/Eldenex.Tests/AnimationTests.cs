@@ -152,6 +152,10 @@ namespace Eldenex.Tests
 			Assert.False(action.Complete);
 			entity.Tick(null, TimeSpan.FromSeconds(1));
 			Assert.True(action.Complete);
+			var late = new Entity();
+			late.AddState(new ScaleToAction(new Vector3(3, 3, 1), 1) { StartTime = TimeSpan.FromSeconds(0.5) });
+			late.Tick(null, TimeSpan.FromMilliseconds(250));
+			Near(new Vector3(2.5f, 2.5f, 1), late.LocalScale);
 
 			// A multi-animation lasts as long as its longest part and applies each in turn.
 			var longer = new TransformAnimation<Entity>();

@@ -160,9 +160,9 @@ namespace Eldenex.Tests
 				Assert.Equal(7f, actor.LocalX, 4);
 				Run(actor, 1.1);
 				Near(V(f, f, 1), actor.LocalScale);
-				actor.AddState(new ScaleToEntityAction(target, type));
+				actor.AddState(new ScaleToEntityAction(target, type) { StartTime = S(0.25) });
 				actor.LocalToParent = Matrix.Identity;
-				Run(actor, 0.5);
+				Run(actor, 0.25);
 				Near(V((1 + f) / 2, (1 + f) / 2, 1), actor.LocalScale);
 			}
 		}

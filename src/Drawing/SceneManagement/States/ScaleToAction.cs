@@ -75,6 +75,7 @@ namespace Eldenex.Drawing.SceneManagement.States
 			//Keep the current for position
 			transform.Channel.PositionChannel.SetKey(0.0f, actor.LocalLocation);
 			Animations.Animations.Add(transform);
+			base.OnStart(actor);
 		}
 	}
 }

@@ -91,6 +91,7 @@ namespace Eldenex.Drawing.SceneManagement.States
 			
 			// Appended to the multi-animation that was given to the base constructor.
 			Animations.Animations.Add(anim);
+			base.OnStart(actor);
 		}
 	}
 }
