@@ -80,6 +80,13 @@ namespace Eldenex.Tests
 			}).ToArray();
 			Assert.Equal(new[] { 0, 0, 0, 5, 10, 15, 15, 15 }, counts);
 			Assert.False(e.Emitting);
+			// Switched on again after idling, it replays the delay and the window.
+			Run(e, 2);
+			e.Emitting = true;
+			Run(e, 0.5, 0.5, 0.5);
+			Assert.Equal(15, Alive(e));
+			Run(e, 0.5);
+			Assert.Equal(20, Alive(e));
 		}
 
 		[Fact]

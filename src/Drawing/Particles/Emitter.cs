@@ -403,8 +403,8 @@ namespace Eldenex.Drawing.Particles
 		private float[] _ages = new float[0];
 
 		/// <summary>
-		/// This is the time since emission last started; Emit advances it and OnTick resets it when
-		/// a finite EmmisionTime runs out.
+		/// This is the time since emission last started; Emit advances it, and switching Emitting on
+		/// or OnTick, when a finite EmmisionTime runs out, resets it.
 		/// </summary>
 		private TimeSpan _emitterAge;
 		/// <summary>
@@ -521,12 +521,17 @@ namespace Eldenex.Drawing.Particles
 
 		private bool _emitting;
 		/// <summary>
-		/// 
+		/// Switching it on starts the emitter's age again, so the delay and the window replay.
 		/// </summary>
 		public bool Emitting
 		{
 			get{ return _emitting; }
-			set{ _emitting = value; }
+			set
+			{
+				if( value && !_emitting )
+					_emitterAge = TimeSpan.Zero;
+				_emitting = value;
+			}
 		}
 	}
 }
