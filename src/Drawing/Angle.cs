@@ -30,11 +30,12 @@ namespace Eldenex.Drawing
 		}
 
 		/// <summary>
-		/// The angle whose cosine is value, from 0 to a half turn.
+		/// The angle whose cosine is value, from 0 to a half turn; a value just past -1 or 1 by
+		/// rounding counts as -1 or 1.
 		/// </summary>
 		public static Angle ACos(float value)
 		{
-			return FromRadians((float)Math.Acos(value));
+			return FromRadians((float)Math.Acos(Math.Max(-1f, Math.Min(1f, value))));
 		}
 
 		public static Angle operator -(Angle a, Angle b) { return FromRadians(a._radians - b._radians); }

@@ -175,6 +175,10 @@ namespace Eldenex.Tests
 			Assert.Equal(50, Area(m), 3);
 			Assert.True(m.HitTest(new Point(8, 5), Matrix.Identity));
 			Assert.False(m.HitTest(new Point(5, 2), Matrix.Identity));
+			// Exactly opposite sides at a crossing: the walk still finds all three lobes.
+			var lobes = new Polygon2DGroup(P(14, 142, 32, 125, 164, 256, 70, 201, 260, 61));
+			Assert.Equal(3, lobes.Shapes.Count);
+			Assert.True(lobes.Contains(new PointF(100, 210)));
 		}
 
 		[Fact]
