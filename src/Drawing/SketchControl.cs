@@ -704,10 +704,32 @@ namespace Eldenex.Drawing
 			using (Stream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+				binFormatter.Binder = new DrawingBinder();
 				Drawing = (Drawing)binFormatter.Deserialize(stream);
 			}
 
 			Recognize();
+		}
+
+		/// <summary>
+		/// Lets a drawing file name only the types that a saved Drawing holds.
+		/// </summary>
+		private class DrawingBinder : System.Runtime.Serialization.SerializationBinder
+		{
+			private static readonly Type[] Allowed = { typeof(Drawing), typeof(List<SegmentedLineF>), typeof(SegmentedLineF),
+				typeof(List<PointF>), typeof(PointF), typeof(RectangleF) };
+
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				foreach (Type type in Allowed)
+				{
+					if (type.FullName == typeName)
+					{
+						return type;
+					}
+				}
+				throw new System.Runtime.Serialization.SerializationException("A drawing file may not hold " + typeName);
+			}
 		}
 
 		public void LoadDrawing()

@@ -120,6 +120,15 @@ namespace Eldenex.Tests
 			form.Close();
 		}
 
+		/// <summary>A type that is no part of a drawing, and notes when a file makes one.</summary>
+		[System.Serializable]
+		class Foreign
+		{
+			public static bool Made;
+			[System.Runtime.Serialization.OnDeserialized]
+			void Deserialized(System.Runtime.Serialization.StreamingContext c) { Made = true; }
+		}
+
 		[Fact]
 		public void SavedDrawingLoadsBackAndClears()
 		{
@@ -134,6 +143,10 @@ namespace Eldenex.Tests
 			loaded.LoadDrawing(path);
 			Assert.Equal(s.Drawing.Strokes[0].Points, loaded.Drawing.Strokes.Single().Points);
 			Assert.True(recognized > 0);
+			using (Stream file = File.Create(path))
+				new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, new Foreign());
+			Assert.ThrowsAny<System.Exception>(() => loaded.LoadDrawing(path));
+			Assert.False(Foreign.Made);
 			File.Delete(path);
 			s.Simplify();
 			Assert.Equal(6, s.Drawing.Strokes.Single().Points.Count);
