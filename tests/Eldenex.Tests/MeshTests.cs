@@ -85,6 +85,8 @@ namespace Eldenex.Tests
 			Assert.Equal(new[] { 1, 0.5f }, new[] { m.Verticies[2].Tu, m.Verticies[2].Tv });
 			m.ProjectTexture(new RectangleF(0, 0, 400, 40));
 			Assert.Equal(new[] { 0.2f, 1 }, new[] { m.Verticies[2].Tu, m.Verticies[2].Tv });
+			m.ProjectTexture(new RectangleF(0, 0, 100, 20));
+			Assert.Equal(new[] { 0.4f, 1 }, new[] { m.Verticies[2].Tu, m.Verticies[2].Tv });
 
 			TextureElement a = Element(0, 0, 64), b = Element(64, 64, 32);
 			RectangleF uv = a.UVSpace;

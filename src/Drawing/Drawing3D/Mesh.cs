@@ -149,7 +149,7 @@ namespace Eldenex.Drawing.Drawing3D {
 				num = uvSpace.Width / Bounds.Width;
 			}
 			if (Bounds.Height * num > uvSpace.Height) {
-				num2 = uvSpace.Height / Bounds.Height;
+				num2 = uvSpace.Height / (Bounds.Height * num);
 			}
 			int num3 = _verticies.Length - 1;
 			for (int i = 0; i <= num3; i = checked(i + 1)) {
