@@ -59,9 +59,10 @@ namespace Eldenex.Drawing.Drawing3D
 			}
 			set {
 				_mesh	 = value;
-				// Clearing the vertex cache makes the next PolyVerts access rebuild the vertices
-				// from the new mesh.
+				// Clearing both caches makes the next PolyVerts access rebuild the vertices, and
+				// the screen box, from the new mesh.
 				_polyVerts = null;
+				_screenBox = null;
 			}
 		}
 		
