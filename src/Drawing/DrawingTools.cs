@@ -23,8 +23,9 @@ namespace Eldenex.Drawing
         /// </summary>
         public static Rectangle[] Subtract(Rectangle a, Rectangle b)
         {
-            // no overlap, nothing to subtract
-            if (a.Left >= b.Right || a.Right <= b.Left || a.Top >= b.Bottom || a.Bottom <= b.Top)
+            // no overlap, nothing to subtract; an empty b, such as a disjoint pair's intersection,
+            // overlaps nothing
+            if (b.Width <= 0 || b.Height <= 0 || a.Left >= b.Right || a.Right <= b.Left || a.Top >= b.Bottom || a.Bottom <= b.Top)
                 return new Rectangle[] { a };
 
             // first, cut all first level rectangles on the top and bottom of b

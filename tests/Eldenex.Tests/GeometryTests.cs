@@ -48,6 +48,7 @@ namespace Eldenex.Tests
 			rest = DrawingTools.Split(a, new Rectangle(5, -5, 10, 10), out isect);
 			Assert.Equal(new Rectangle(5, 0, 5, 5), isect);
 			Assert.Equal(75, Area(rest));
+			Assert.Equal(new[] { new Rectangle(-5, -5, 10, 10) }, DrawingTools.Split(new Rectangle(-5, -5, 10, 10), new Rectangle(20, 20, 5, 5), out isect));
 			Assert.Equal(4, DrawingTools.Split(a, new Point(4, 6)).Length);
 			Assert.Single(DrawingTools.Split(a, new Point(0, 10)));
 			Assert.True(DrawingTools.Combine(new Rectangle(0, 0, 5, 5), new Rectangle(0, 5, 5, 3), out c));
