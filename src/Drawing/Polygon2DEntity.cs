@@ -91,10 +91,10 @@ namespace Eldenex.Drawing
 						if (EntityColor == null) { 
 							return _outlineColor;
 						} else {
-							// Takes alpha from the modulated color and RGB from the entity color.
+							// Takes alpha from the modulated color and RGB from the outline's own color.
 							newColor = DrawingTools.ModulateColors((Color)_outlineColor, (Color)EntityColor);
 						
-							return Color.FromArgb(newColor.A, EntityColor.Value);
+							return Color.FromArgb(newColor.A, (Color)_outlineColor);
 						}
 					case BlendModes.ModulateColorOverrideAlpha:
 						if (EntityColor == null) { 
