@@ -129,8 +129,6 @@ namespace Eldenex.Drawing
 
 				Color newColor = default(Color);
 
-				// Unlike the outline, the fill has no ModulateAlphaOverrideColor case, so that
-				// mode reaches the default and throws.
 				switch (_fillBlendMode) {
 					case BlendModes.Override:
 						return _fillColor;
@@ -139,6 +137,14 @@ namespace Eldenex.Drawing
 							return _fillColor;
 						} else {
 							return DrawingTools.ModulateColors((Color)_fillColor, (Color)EntityColor);
+						}
+					case BlendModes.ModulateAlphaOverrideColor:
+						if (EntityColor == null) { 
+							return _fillColor;
+						} else {
+							newColor = DrawingTools.ModulateColors((Color)_fillColor, (Color)EntityColor);
+						
+							return Color.FromArgb(newColor.A, (Color)_fillColor);
 						}
 					case BlendModes.ModulateColorOverrideAlpha:
 						if (EntityColor == null) { 
