@@ -94,10 +94,10 @@ namespace Eldenex.Drawing
                             // that lies strictly inside the other (parameter between 0 and 1) is
                             // inserted into it. Both AddAfter calls insert right after the
                             // segment's start node, so the second insert ends up in front of the
-                            // first.
+                            // first: the farther point goes in first.
                             float t0 = line2.Intersect(line1.Start);
                             float t1 = line2.Intersect(line1.End);
-                            if (t0 > t1)
+                            if (t0 < t1)
                             {
                                 if (t1 > 0 && t1 < 1) pointList.AddAfter(node2, line1.End);
                                 if (t0 > 0 && t0 < 1) pointList.AddAfter(node2, line1.Start);
@@ -110,7 +110,7 @@ namespace Eldenex.Drawing
                             t0 = line1.Intersect(line2.Start);
                             t1 = line1.Intersect(line2.End);
                             bool addedIntersection = false;
-                            if (t0 > t1)
+                            if (t0 < t1)
                             {
                                 if (t1 > 0 && t1 < 1) { pointList.AddAfter(node1, line2.End); addedIntersection = true; }
                                 if (t0 > 0 && t0 < 1) { pointList.AddAfter(node1, line2.Start); addedIntersection = true; }

@@ -166,6 +166,10 @@ namespace Eldenex.Tests
 			Assert.Equal(P(0, 0, 10, 0, 15, 0, 20, 0, 20, 10, 10, 10, 10, 0, 15, 0, 15, -10, 0, -10, 0, 0),
 				Polygon2DGroup.AddIntersections(new List<PointF>(overlap)));
 			Assert.Equal(250, new Polygon2DGroup(overlap).Area);
+			// a side that lies wholly inside another: both its ends go into that side in order
+			PointF[] inside = P(60, 0, 30, 0, 30, -40, 0, -40, 0, 0, 100, 0, 100, 40, 60, 40);
+			Assert.Equal(P(60, 0, 30, 0, 30, -40, 0, -40, 0, 0, 30, 0, 60, 0, 100, 0, 100, 40, 60, 40, 60, 0),
+				Polygon2DGroup.AddIntersections(new List<PointF>(inside)));
 			var g = new Polygon2DGroup(eight);
 			Assert.Equal(2, g.Shapes.Count);
 			Assert.All(g.Shapes, s => Assert.Equal(25, s.Area, 3));
