@@ -306,9 +306,9 @@ namespace Eldenex.Drawing
 				//Play the sound if it has not been already
 				if (!_started)
 				{
-					// While the sound still reports that it is playing, _started stays false and
-					// this check is repeated on the next tick.
-					if (!_pronounce.Playing || _pronounce == null)
+					// With no sound, or while the sound still reports that it is playing, _started
+					// stays false and this check is repeated on the next tick.
+					if (_pronounce != null && !_pronounce.Playing)
 					{
 						// The result of PlayInstance replaces _pronounce, so the checks below,
 						// SoundPlaying and the next playback all use this instance.

@@ -183,6 +183,13 @@ namespace Eldenex.Tests
 			Tick(game, 0.4);
 			Assert.Equal(1, catStarts);
 			Assert.True(cat.SoundPlaying.Playing);
+			// A word armed by a click that then becomes one without a sound waits, silent.
+			var word = Word(game, "cat");
+			word.LocalLocation = new Vector3(100, 150, 0);
+			game.Scene.MouseDown(new Point(105, 155), MouseButtons.Left);
+			word.Text = "dog";
+			Tick(game, 1);
+			Assert.Null(word.SoundPlaying);
 			R.End(game, form);
 		}
 	}
