@@ -270,8 +270,8 @@ namespace Eldenex.Drawing
 				float height = temp.Y - Font.Height(_originalFontScale) / 3 * (_currentScale * _currentScale - 1);
 				Color c;
 				// During playback EntityColor is ignored: the word is red while the scale is above
-				// 1 and black otherwise.
-				if (_currentScale > 1)
+				// its original scale and black otherwise.
+				if (_currentScale > _originalFontScale)
 					c = Color.Red;
 				else
 					c = Color.Black;
