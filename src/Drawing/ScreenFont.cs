@@ -108,8 +108,8 @@ namespace Eldenex.Drawing
 					cinfo = _dataTable[' '];
 				}
 
-				// Adds the full A+B+C width, truncated once after scaling.
-				w += (int) (cinfo.ABC.A * scale + cinfo.ABC.B * scale + cinfo.ABC.C * scale);
+				// Adds the A, B and C widths, each truncated after scaling as Draw places them.
+				w += (int) (cinfo.ABC.A * scale) + (int) (cinfo.ABC.B * scale) + (int) (cinfo.ABC.C * scale);
 				
 			    // Before a following character, a kerning pair adds its offset; otherwise C is
 			    // added again. At scale 1 with A=1, B=8, C=1 and no pair, each non-final character

@@ -66,7 +66,7 @@ namespace Eldenex.Tests
 			Assert.Equal(new Size(22, 20), font.MeasureText("Ba"));
 			// An unknown character measures and draws as the space.
 			Assert.Equal(new Size(15, 20), font.MeasureText("a?"));
-			Assert.Equal(new Size(27, 30), font.MeasureText("aB", 1.5f));
+			Assert.Equal(new Size(26, 30), font.MeasureText("aB", 1.5f));
 
 			font.Draw(game.Renderer, "aB?", new Vector3(10, 20.6f, 0), Color.Blue);
 			var q = Quads(game.Renderer);
