@@ -28,7 +28,7 @@ namespace Eldenex.Tests
 			Assert.Equal(new[] { "a down", "a click", "a up" }, Take());
 			_scene.MouseDown(new Point(5, 5), L);
 			_scene.MouseUp(new Point(25, 5), L);
-			Assert.Equal(new[] { "a down", "b up" }, Take());
+			Assert.Equal(new[] { "a down", "b up", "a up" }, Take());
 			_scene.MouseDown(new Point(50, 50), L);
 			_scene.MouseUp(new Point(5, 5), L);
 			Assert.Equal(new[] { "a up" }, Take());

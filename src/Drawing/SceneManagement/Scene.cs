@@ -1,7 +1,8 @@
 /*
  * Routes form mouse events to the entity under the cursor, replacing each hit with its highest
  * touchable parent before notifying it. MouseDown remembers the pressed entity, so MouseUp raises
- * a click only when press and release land on the same entity. MouseMove remembers the entity
+ * a click only when press and release land on the same entity, and the pressed entity hears the
+ * release wherever it lands. MouseMove remembers the entity
  * under the cursor so it can raise enter and leave when that entity changes. It also keeps sending
  * moves to an entity that is dragging.
  */
@@ -78,6 +79,9 @@ namespace Eldenex.Drawing.SceneManagement
 				//send the mouse up event to any listeners need to know when the user clicks
 				hit.MouseUp(loc, buttons);
 			}
+			// A release elsewhere still reaches the pressed entity, so a drag it began ends.
+			if (_clickDownEntity != null && _clickDownEntity != hit)
+				_clickDownEntity.MouseUp(loc, buttons);
 		}
 
 		/// <summary>
