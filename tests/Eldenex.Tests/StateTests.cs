@@ -29,7 +29,8 @@ namespace Eldenex.Tests
 			var e = new Entity { EntityColor = Color.FromArgb(255, 10, 20, 30) };
 			var c = new Entity { EntityColor = Color.FromArgb(100, 200, 0, 0) };
 			e.Children.Add(c);
-			Queue(e, new AlphaTransitionState(55, S(1), true));
+			var fade = new AlphaTransitionState(55, S(1), true);
+			Queue(e, fade);
 			Run(e, 0.5);
 			Assert.Equal(Color.FromArgb(155, 10, 20, 30), e.EntityColor);
 			Assert.Equal(Color.FromArgb(77, 200, 0, 0), c.EntityColor);
@@ -51,6 +52,10 @@ namespace Eldenex.Tests
 			Run(e, 2, 2);
 			Assert.Equal(black, e.EntityColor);
 			Assert.Equal(end, c.EntityColor);
+			// Started again, the same fade takes the children's colours anew.
+			Queue(e, fade);
+			Run(e, 0.5);
+			Assert.Equal(Color.FromArgb(155, 110, 120, 0), c.EntityColor);
 		}
 
 		[Fact]

@@ -130,6 +130,8 @@ namespace Eldenex.Drawing.SceneManagement.States
 
 			if (_applyToChildren)
 			{
+				_childrenStartColor.Clear();
+				_childrenEndColor.Clear();
 				foreach (Entity child in actor.Children)
 				{
 					_childrenStartColor.Add((Color)child.EntityColor);
