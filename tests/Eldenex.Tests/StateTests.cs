@@ -104,7 +104,7 @@ namespace Eldenex.Tests
 			e = Queue(new Entity(), new TranslateAction(V(10, 0), S(2)), multi, new ColorAction(Color.Red));
 			Run(e, 0.5);
 			Assert.Equal(2.5f, e.LocalX, 4);
-			Run(e, 1.5);
+			Run(e, 1.6);
 			Assert.Equal(10f, e.LocalX, 4);
 			Run(e, 1);
 			Assert.Equal(14f, e.LocalX, 4);

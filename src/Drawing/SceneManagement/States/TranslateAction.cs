@@ -1,6 +1,6 @@
 /*
  * Moves an entity by Translation spread across TotalTime. Each tick appends to LocalToParent a
- * share of the translation proportional to that tick's length. Completion comes once the
+ * share of the translation proportional to that tick's length, up to TotalTime. Completion comes once the
  * accumulated time reaches TotalTime, and starting resets the clock.
  */
 using System;
@@ -44,9 +44,10 @@ namespace Eldenex.Drawing.SceneManagement.States
             CurrentTime += deltaT;
 
             // The share is the tick length over TotalTime, e.g. Translation (10,0,0) over 2 s with
-            // a 0.5 s tick moves 2.5 units; over ticks summing to TotalTime the pieces add up to
-            // the full Translation.
-            float fraction = (float)(deltaT.TotalSeconds / TotalTime.TotalSeconds);
+            // a 0.5 s tick moves 2.5 units; a tick that passes TotalTime counts only the time that
+            // was left, so the pieces add up to the full Translation.
+            TimeSpan step = CurrentTime > TotalTime ? deltaT - (CurrentTime - TotalTime) : deltaT;
+            float fraction = (float)(step.TotalSeconds / TotalTime.TotalSeconds);
 
             actor.LocalToParent *=
                 Matrix.Translation(
