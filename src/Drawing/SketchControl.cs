@@ -283,6 +283,9 @@ namespace Eldenex.Drawing
 						if (minline != null)
 						{
 							minline.Points.RemoveAt(minPoint);
+							// a stroke left with under two points is no longer a line
+							if (minline.Points.Count < 2)
+								_drawing.Strokes.Remove(minline);
 							Recognize();
 						}
 					}

@@ -104,10 +104,13 @@ namespace Eldenex.Tests
 			Sketch s = Shown(out form);
 			s.Mouse(MouseButtons.Left, Walk(50, 50, 150, 50));
 			s.Mouse(MouseButtons.Left, Walk(50, 100, 150, 100));
+			s.Mouse(MouseButtons.Left, 50, 200, 60, 200);
 			Shift(true);
 			try
 			{
 				s.Mouse(MouseButtons.Left, 118, 96, 130, 96, 140, 96);
+				// a stroke cut to one point goes
+				s.Mouse(MouseButtons.Left, 50, 200);
 			}
 			finally
 			{
@@ -117,6 +120,7 @@ namespace Eldenex.Tests
 			Assert.Equal(11, s.Drawing.Strokes[0].Points.Count);
 			Assert.Equal(10, s.Drawing.Strokes[1].Points.Count);
 			Assert.DoesNotContain(new PointF(120, 100), s.Drawing.Strokes[1].Points);
+			s.GetImage().Dispose();
 			form.Close();
 		}
 
