@@ -594,13 +594,17 @@ namespace Eldenex.Drawing
 					}
 				}
 
-				if (shape.Contains(ClientToData(_lastMouse)))
+				if (!contains && shape.Contains(ClientToData(_lastMouse)))
 				{
 					contains = true;
-					break;
 				}
 			}
 			g.FillEllipse(contains ? Brushes.Yellow : Brushes.Green, new Rectangle(_lastMouse.X - 5, _lastMouse.Y - 5, 10, 10));
+
+			orgpen.Dispose();
+			simplifiedpen.Dispose();
+			convexhullpen.Dispose();
+			font.Dispose();
 		}
 
 		public Bitmap GetImage()
@@ -649,7 +653,6 @@ namespace Eldenex.Drawing
 				_doingReco = false;
 
 				DateTime wait = DateTime.Now;
-				_recoTime = DateTime.Now - wait;
 
 				if (_drawing != null)
 				{
@@ -660,6 +663,7 @@ namespace Eldenex.Drawing
 						_meshs.Add(shape.Triangulate());
 					}
 				}
+				_recoTime = DateTime.Now - wait;
 
 				Invalidate();
 
