@@ -94,7 +94,7 @@ namespace Eldenex.Drawing.Controls
 				_middleLeft.LocalToParent = Matrix.Multiply( Matrix.Scaling( 1, (height-32)/16f, 1 ),
 					Matrix.Translation( 0, 16, 0 ) );
 				_middleCenter.LocalToParent =Matrix.Multiply(
-					Matrix.Scaling( (width-16)/16f, (height-16)/16f, 1 ),
+					Matrix.Scaling( (width-32)/16f, (height-32)/16f, 1 ),
 					Matrix.Translation(16,16,0) );
 				_middleRight.LocalToParent =Matrix.Multiply( Matrix.Scaling( 1, (height-32)/16f, 1 ),
 					Matrix.Translation( width-16, 16, 0 ) );
