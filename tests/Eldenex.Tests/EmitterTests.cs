@@ -134,9 +134,10 @@ namespace Eldenex.Tests
 			e.LocalLocation = V(100, 0);
 			Run(e, 0.5);
 			float[] xs = e.Positions.Where((p, i) => e.Ages[i] < 10).Select(p => p.X).OrderBy(x => x).ToArray();
+			// each born where the emitter was at its birth offset, the first at the tick's start
 			Assert.Equal(6, xs.Length);
 			for (int i = 0; i < 6; i++)
-				Assert.Equal(20 * i, xs[i], 3);
+				Assert.Equal(20 * Math.Max(i - 1, 0), xs[i], 3);
 		}
 
 		[Fact]

@@ -249,8 +249,8 @@ namespace Eldenex.Drawing.Particles
 							// gets age 0.01 and sim time 0.01.
 							entity._ages[i] = currentTime;
 							_simTimes[i] = (dt - currentTime);
-							currentTime += deltaTime;
 							entity._positions[i] = entity.CreateParticlePosition(currentTime,dt);
+							currentTime += deltaTime;
 										
 							Polar3 vel;
 							Vector3 velDirection = Vector3.Empty;
