@@ -1501,7 +1501,7 @@ namespace Eldenex.Drawing
 				_pointVertexBuffer.Unlock();
 				_device.SetStreamSource(0, _pointVertexBuffer, 0);
 				_device.VertexFormat = 
-					 VertexFormats.Texture1 | VertexFormats.Position | VertexFormats.Diffuse;
+					 VertexFormats.Position | VertexFormats.Diffuse;
 				_drawModes[drawMode].Setup(_device);
 
 				_device.SetTransform(

@@ -78,6 +78,11 @@ namespace Eldenex.Tests
 					// All opaque: by mode from the last texture met in the frame down to the solid mode.
 					AssertCalls(device, "T4C T2B T4A T2* L1* T2*", named);
 			}
+			// Lines are read from the point buffer, which holds positions and colors alone.
+			renderer.BeginScene();
+			renderer.DrawLines(new[] { new PointF(0, 0), new PointF(9, 9) }, Color.Blue, 1);
+			renderer.EndScene(true);
+			Assert.Equal(VertexFormats.Position | VertexFormats.Diffuse, device.VertexFormat);
 			form.Close();
 		}
 
