@@ -559,7 +559,7 @@ namespace Eldenex.Drawing
 		}
 		
 		/// <summary>
-		/// Scales the back buffer region from (0,0) to (1024,768) with linear filtering into the
+		/// Scales the whole back buffer with linear filtering into the
 		/// top-left spriteSize area of a new managed texture. The texture is sized by
 		/// AdjustTextureSize, so it may be larger than the sprite rectangle.
 		/// </summary>
@@ -576,7 +576,7 @@ namespace Eldenex.Drawing
 					1, Usage.None, Format.A8R8G8B8, Pool.Managed);
 				Surface spriteSurface = spriteTexture.GetSurfaceLevel(0);
 				SurfaceLoader.FromSurface(spriteSurface, new Rectangle(0, 0, spriteSize.Width, spriteSize.Height),
-					surface, new Rectangle(0, 0, 1024, 768), Filter.Linear, 0);
+					surface, new Rectangle(0, 0, _presentParams.BackBufferWidth, _presentParams.BackBufferHeight), Filter.Linear, 0);
 				spriteSurface.Dispose();
 
 

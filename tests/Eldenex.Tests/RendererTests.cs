@@ -166,6 +166,8 @@ namespace Eldenex.Tests
 			Sprite shot = renderer.GetScreenToSprite(new Size(64, 48));
 			Assert.Equal(new Size(64, 48), shot.ImageSize);
 			Assert.Equal(Color.Red.ToArgb(), Pixel(shot.TexturePage, 5, 5));
+			// The whole 640x480 back buffer, not a 1024x768 region past its edges.
+			Assert.Equal(Color.Red.ToArgb(), Pixel(shot.TexturePage, 60, 45));
 			// A clear screen gives a clear sprite, not the black one made when the copy fails.
 			renderer.Clear(Color.Transparent);
 			Assert.False(renderer.GetScreenToSprite(new Size(64, 48)).HitTest(new Point(5, 5)));
