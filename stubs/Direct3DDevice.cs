@@ -5,7 +5,8 @@
  * render target, a back buffer whose pixels Clear fills, and a list of the draw calls made since
  * the last BeginScene. It never loses itself, so CheckCooperativeLevel reports success, unless a
  * test sets CooperativeLevel (added for tests: a lost device's Present throws DeviceLostException
- * and CheckCooperativeLevel reports that level until Reset). When the window it was made on
+ * and CheckCooperativeLevel reports that level until Reset, which fails with DeviceLostException
+ * while the level is DeviceLost, as the real device's does). When the window it was made on
  * resizes, it raises DeviceResizing and keeps its back buffer as it is (Present would stretch it
  * to the window).
  */
@@ -152,6 +153,10 @@ namespace Microsoft.DirectX.Direct3D
 		/// </summary>
 		public void Reset(PresentParameters presentationParameters)
 		{
+			if (CooperativeLevel == ResultCode.DeviceLost)
+			{
+				throw new DeviceLostException();
+			}
 			_presentParams = (PresentParameters)presentationParameters.Clone();
 			int width = _presentParams.BackBufferWidth;
 			int height = _presentParams.BackBufferHeight;

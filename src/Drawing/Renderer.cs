@@ -753,6 +753,8 @@ namespace Eldenex.Drawing
 			}
 			catch (DirectXException )
 			{
+				// The buffers are released; CanRender resets the device once it can.
+				_deviceLost = true;
 			}
 			// The mouse is clipped only in full-screen mode; leaving full screen already called
 			// UnConstrainMouse.
@@ -1032,7 +1034,7 @@ namespace Eldenex.Drawing
 				try
 				{
 					this.DeviceLost(this, new EventArgs());
-					_device.Reset(_device.PresentationParameters);
+					_device.Reset(_presentParams.Clone() as PresentParameters);
 					this.DeviceReset(this, new EventArgs());
 					_deviceLost = false;
 					return (true);

@@ -200,6 +200,13 @@ namespace Eldenex.Tests
 			Assert.True(renderer.BeginScene());
 			Assert.Equal(new PointF(1, -1), Project(device, 640, 480));
 			renderer.EndScene(true);
+			// A reset that fails on a lost device waits for CanRender to reset it to full screen.
+			device.CooperativeLevel = ResultCode.DeviceLost;
+			renderer.Windowed = false;
+			Assert.False(renderer.BeginScene());
+			device.CooperativeLevel = ResultCode.DeviceNotReset;
+			Assert.True(renderer.BeginScene());
+			Assert.False(device.PresentationParameters.Windowed);
 			form.Close();
 		}
 
