@@ -612,14 +612,18 @@ namespace Eldenex.Drawing
 		}
 
 		/// <summary>
-		/// The bitmap is decoded from a file stream that is closed when this method returns.
+		/// The file is copied into a memory stream that the Bitmap keeps using for its lifetime, so
+		/// the file stream can be closed when this method returns.
 		/// </summary>
 		public Bitmap LoadBitmapFile(string path)
 		{
 			Bitmap b;
 			using (FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
-				b = (Bitmap)Bitmap.FromStream(fs);
+				MemoryStream ms = new MemoryStream((int)fs.Length);
+				StreamTools.CopyStream(ms, fs, fs.Length);
+				ms.Position = 0;
+				b = (Bitmap)Bitmap.FromStream(ms);
 				return (b);
 			}
 		}
