@@ -310,10 +310,10 @@ namespace Eldenex.Drawing
 		/// <returns>an adjusted value of 's' with legal dimensions</returns>
 		Size AdjustTextureSize(Size s)
 		{
-			// apr is width divided by height. With a 300x100 request the ratio is 3, and if that
-			// exceeds MaxTextureAspectRatio or the card needs square textures, the smaller side is
-			// raised to give 300x300 before any power-of-two rounding.
-			float apr = s.Width / (float)s.Height;
+			// apr is the longer side divided by the shorter. With a 300x100 or 100x300 request the
+			// ratio is 3, and if that exceeds MaxTextureAspectRatio or the card needs square
+			// textures, the smaller side is raised to give 300x300 before any power-of-two rounding.
+			float apr = Math.Max(s.Width, s.Height) / (float)Math.Min(s.Width, s.Height);
 			T.TextureCaps textureCaps = _caps.TextureCaps;
 			//Many of the GeForce4 variants and the ATI Radeon 9700 are square only...
 			bool squareOnly = textureCaps.SupportsSquareOnly;
