@@ -528,6 +528,7 @@ namespace Eldenex.Drawing
 
 				Surface surface = _device.GetBackBuffer(0, 0, BackBufferType.Mono);
 				GraphicsStream gs = SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, surface);
+				surface.Dispose();
 				MemoryStream ms = new MemoryStream((int)gs.Length);
 				StreamTools.CopyStream(ms, gs, gs.Length);
 				ms.Position = 0;
@@ -555,6 +556,7 @@ namespace Eldenex.Drawing
 			TexturePage tp = this.LoadTexturePage(bmp);
 			Sprite res = new Sprite(tp, new Rectangle(0, 0, bmp.Width, bmp.Height), 
 				new Size(bmp.Width, bmp.Height), new Point(0, 0), path);
+			bmp.Dispose();
 			return (res);
 		}
 		
@@ -578,6 +580,7 @@ namespace Eldenex.Drawing
 				SurfaceLoader.FromSurface(spriteSurface, new Rectangle(0, 0, spriteSize.Width, spriteSize.Height),
 					surface, new Rectangle(0, 0, _presentParams.BackBufferWidth, _presentParams.BackBufferHeight), Filter.Linear, 0);
 				spriteSurface.Dispose();
+				surface.Dispose();
 
 
 				TexturePage newTexturePage = new TexturePage(spriteTexture, imageSize);
@@ -697,12 +700,14 @@ namespace Eldenex.Drawing
 		}
 
 		/// <summary>
-		/// Unlike the stream overload, the loaded bitmap is not disposed here.
+		/// Like the stream overload, the loaded bitmap is disposed after upload.
 		/// </summary>
 		public TexturePage LoadTexturePage(string path)
 		{
-			Bitmap bitmap = (Bitmap)LoadBitmapFile(path);
-			return (LoadTexturePage(bitmap));
+			using (Bitmap bitmap = (Bitmap)LoadBitmapFile(path))
+			{
+				return (LoadTexturePage(bitmap));
+			}
 		}
 		
 		bool _WaitForVSync = false;
@@ -1429,7 +1434,7 @@ namespace Eldenex.Drawing
 				_device.TextureState[0].AlphaOperation = TextureOperation.SelectArg1;
 				_device.TextureState[0].AlphaArgument1 = TextureArgument.Diffuse;
 				_device.SetTransform(Microsoft.DirectX.Direct3D.TransformType.View, Matrix.Identity);
-				Debug.Assert(bufferSize < MaxPointCount);
+				Debug.Assert(bufferSize <= MaxPointCount);
 				_device.DrawPrimitives(PrimitiveType.PointList,
 					0, bufferSize);
 				oPos += bufferSize;
@@ -1449,7 +1454,7 @@ namespace Eldenex.Drawing
 				_device.TextureState[0].AlphaOperation = TextureOperation.SelectArg1;
 				_device.TextureState[0].AlphaArgument1 = TextureArgument.Diffuse;
 				_device.SetTransform(Microsoft.DirectX.Direct3D.TransformType.View, Matrix.Identity);
-				Debug.Assert(bufferSize < MaxPointCount);
+				Debug.Assert(bufferSize <= MaxPointCount);
 				_device.DrawPrimitives(PrimitiveType.PointList,
 					0, bufferSize);
 				oPos += bufferSize;
