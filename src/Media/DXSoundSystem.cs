@@ -739,7 +739,7 @@ namespace Eldenex.Media
                 {
                 }
 
-                return new NullSound(TotalTime);
+                return new NullSound(base.TotalTime);
             }
         }
 

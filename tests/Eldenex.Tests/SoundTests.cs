@@ -156,6 +156,8 @@ namespace Eldenex.Tests
 			Assert.True(s.Playing);
 			Assert.False(instance.Playing);
 			s.Playing = false;
+			// A sound without a buffer clones to a silent one.
+			Assert.IsType<NullSound>(new DXSoundSystem.DXSound().Clone());
 		}
 
 		[Fact]
