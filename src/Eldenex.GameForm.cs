@@ -31,7 +31,10 @@ namespace Eldenex {
 		private GameControl gameControl1;
 
 		protected override void OnClosing(CancelEventArgs e) {
-			gameControl1.Game.ShutDown();
+			base.OnClosing(e);
+			if (!e.Cancel) {
+				gameControl1.Game.ShutDown();
+			}
 		}
 
 		private bool correctingSize = false;
