@@ -27,7 +27,7 @@ namespace Eldenex.Diagnostics
 					StreamWriter writer = new StreamWriter(stream);
 					writer.Write(title);
 					writer.Write(description);
-					writer.Write(title);
+					writer.Write(String.Join(Environment.NewLine, attachedFiles ?? new string[0]));
 					writer.Flush();
 				}
 			}
