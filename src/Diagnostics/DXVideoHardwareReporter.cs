@@ -280,7 +280,7 @@ namespace Eldenex.Diagnostics
 
 					capString = caps.CubeTextureFilterCaps.ToString();
 					capString = PrepCapString(capString);
-					writer.WriteLine("\t\tCube Texture Caps:");
+					writer.WriteLine("\t\tCube Texture Filter Caps:");
 					writer.WriteLine("\t\t\t" + capString);
 
 					capString = caps.DeclTypes.ToString();
