@@ -789,14 +789,17 @@ namespace Eldenex.Media
             /// </summary>
             public override Sound GetSound(TimeSpan start, TimeSpan length)
             {
-                long pos = Stream.Position;
+                lock (Stream)
+                {
+                    long pos = Stream.Position;
 
-                Stream.Position = SoundSystem.CaptureFormat.TimeToBytes(start);
-                DXSound sound = new DXSound((DXSoundSystem) SoundSystem, SoundSystem.CaptureFormat, Stream, SoundSystem.CaptureFormat.TimeToBytes(length));
+                    Stream.Position = SoundSystem.CaptureFormat.TimeToBytes(start);
+                    DXSound sound = new DXSound((DXSoundSystem) SoundSystem, SoundSystem.CaptureFormat, Stream, SoundSystem.CaptureFormat.TimeToBytes(length));
 
-                Stream.Position = pos;
+                    Stream.Position = pos;
 
-                return sound;
+                    return sound;
+                }
             }
         }
 
