@@ -2,9 +2,8 @@
  * Routes form mouse events to the entity under the cursor, replacing each hit with its highest
  * touchable parent before notifying it. MouseDown remembers the pressed entity, so MouseUp raises
  * a click only when press and release land on the same entity, and the pressed entity hears the
- * release wherever it lands. MouseMove remembers the entity
- * under the cursor so it can raise enter and leave when that entity changes. It also keeps sending
- * moves to an entity that is dragging.
+ * release wherever it lands. MouseMove remembers the entity under the cursor so it can raise enter
+ * and leave when that entity changes. It also keeps sending moves to an entity that is dragging.
  */
 using System;
 using System.Drawing;

@@ -1,7 +1,7 @@
 /*
  * Moves an entity by Translation spread across TotalTime. Each tick appends to LocalToParent a
- * share of the translation proportional to that tick's length, up to TotalTime. Completion comes once the
- * accumulated time reaches TotalTime, and starting resets the clock.
+ * share of the translation proportional to that tick's length, up to TotalTime. Completion comes
+ * once the accumulated time reaches TotalTime, and starting resets the clock.
  */
 using System;
 
