@@ -37,25 +37,25 @@ namespace Eldenex.Drawing.Drawing3D {
 			/// three 2D corners it tested.
 			/// </summary>
 			public bool PointInPoly(CustomVertex.PositionColoredTextured[] verts, Point point, out Vector2 P1, out Vector2 P2, out Vector2 P3) {
-				CustomVertex.PositionColoredTextured positionColoredTextured = verts[V1];
-				CustomVertex.PositionColoredTextured positionColoredTextured2 = verts[V2];
-				CustomVertex.PositionColoredTextured positionColoredTextured3 = verts[V3];
-				Vector2 point2 = new Vector2((float)point.X, (float)point.Y);
-				P1 = new Vector2(positionColoredTextured.X, positionColoredTextured.Y);
-				P2 = new Vector2(positionColoredTextured2.X, positionColoredTextured2.Y);
-				P3 = new Vector2(positionColoredTextured3.X, positionColoredTextured3.Y);
-				return DrawingTools.PointInTriangle(P1, P2, P3, point2);
+				CustomVertex.PositionColoredTextured v1 = verts[V1];
+				CustomVertex.PositionColoredTextured v2 = verts[V2];
+				CustomVertex.PositionColoredTextured v3 = verts[V3];
+				Vector2 p = new Vector2(point.X, point.Y);
+				P1 = new Vector2(v1.X, v1.Y);
+				P2 = new Vector2(v2.X, v2.Y);
+				P3 = new Vector2(v3.X, v3.Y);
+				return DrawingTools.PointInTriangle(P1, P2, P3, p);
 			}
 
 			public bool PointInPoly(CustomVertex.PositionColoredTextured[] verts, Point point) {
-				CustomVertex.PositionColoredTextured positionColoredTextured = verts[V1];
-				CustomVertex.PositionColoredTextured positionColoredTextured2 = verts[V2];
-				CustomVertex.PositionColoredTextured positionColoredTextured3 = verts[V3];
-				Vector2 point2 = new Vector2((float)point.X, (float)point.Y);
-				Vector2 p = new Vector2(positionColoredTextured.X, positionColoredTextured.Y);
-				Vector2 p2 = new Vector2(positionColoredTextured2.X, positionColoredTextured2.Y);
-				Vector2 p3 = new Vector2(positionColoredTextured3.X, positionColoredTextured3.Y);
-				return DrawingTools.PointInTriangle(p, p2, p3, point2);
+				CustomVertex.PositionColoredTextured v1 = verts[V1];
+				CustomVertex.PositionColoredTextured v2 = verts[V2];
+				CustomVertex.PositionColoredTextured v3 = verts[V3];
+				Vector2 p = new Vector2(point.X, point.Y);
+				Vector2 p1 = new Vector2(v1.X, v1.Y);
+				Vector2 p2 = new Vector2(v2.X, v2.Y);
+				Vector2 p3 = new Vector2(v3.X, v3.Y);
+				return DrawingTools.PointInTriangle(p1, p2, p3, p);
 			}
 
 			public override string ToString() {
@@ -96,14 +96,14 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// count, then three Int32 indices per triangle.
 		/// </summary>
 		public Mesh(BinaryReader reader) {
-			int num = reader.ReadInt32();
-			_verticies = new CustomVertex.PositionColoredTextured[num];
-			for (int i = 0; i < num; i = checked(i + 1)) {
-				CustomVertex.PositionColoredTextured positionColoredTextured = _verticies[i] = DXIO.ReadVertex(reader);
+			int vertexCount = reader.ReadInt32();
+			_verticies = new CustomVertex.PositionColoredTextured[vertexCount];
+			for (int i = 0; i < vertexCount; i++) {
+				_verticies[i] = DXIO.ReadVertex(reader);
 			}
-			int num2 = reader.ReadInt32();
-			_polys = new Polygon[num2];
-			for (int j = 0; j < num2; j = checked(j + 1)) {
+			int triangleCount = reader.ReadInt32();
+			_polys = new Polygon[triangleCount];
+			for (int j = 0; j < triangleCount; j++) {
 				_polys[j].V1 = reader.ReadInt32();
 				_polys[j].V2 = reader.ReadInt32();
 				_polys[j].V3 = reader.ReadInt32();
@@ -125,12 +125,11 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// 0.5 then give Tu 0.25.
 		/// </summary>
 		public void SwitchTextures(TextureElement oldElement, TextureElement newElement) {
-			int num = _verticies.Length - 1;
-			for (int i = 0; i <= num; i = checked(i + 1)) {
-				float num2 = (_verticies[i].Tu - oldElement.UVSpace.Left) / oldElement.UVSpace.Width;
-				_verticies[i].Tu = num2 * newElement.UVSpace.Width + newElement.UVSpace.Left;
-				float num3 = (_verticies[i].Tv - oldElement.UVSpace.Top) / oldElement.UVSpace.Height;
-				_verticies[i].Tv = num3 * newElement.UVSpace.Height + newElement.UVSpace.Top;
+			for (int i = 0; i < _verticies.Length; i++) {
+				float uFraction = (_verticies[i].Tu - oldElement.UVSpace.Left) / oldElement.UVSpace.Width;
+				_verticies[i].Tu = uFraction * newElement.UVSpace.Width + newElement.UVSpace.Left;
+				float vFraction = (_verticies[i].Tv - oldElement.UVSpace.Top) / oldElement.UVSpace.Height;
+				_verticies[i].Tv = vFraction * newElement.UVSpace.Height + newElement.UVSpace.Top;
 			}
 		}
 
@@ -139,24 +138,20 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// scaled so the bounds fit the rectangle's size, and the rectangle's origin is not added.
 		/// </summary>
 		public void ProjectTexture(RectangleF uvSpace) {
-			Box3F box3F = Bounds;
-			float num = 1f;
-			float num2 = 1f;
+			float widthFactor = 1f;
+			float heightFactor = 1f;
 			// Example: bounds width 200 into UV width 100 gives a factor of 0.5, so a vertex at X
 			// 200 gets Tu 200 * 0.5 / 100 = 1. The second factor applies only if the height,
 			// scaled by the first factor, still exceeds the UV height.
 			if (Bounds.Width > uvSpace.Width) {
-				num = uvSpace.Width / Bounds.Width;
+				widthFactor = uvSpace.Width / Bounds.Width;
 			}
-			if (Bounds.Height * num > uvSpace.Height) {
-				num2 = uvSpace.Height / (Bounds.Height * num);
+			if (Bounds.Height * widthFactor > uvSpace.Height) {
+				heightFactor = uvSpace.Height / (Bounds.Height * widthFactor);
 			}
-			int num3 = _verticies.Length - 1;
-			for (int i = 0; i <= num3; i = checked(i + 1)) {
-				float num4 = _verticies[i].X * num * num2 / uvSpace.Width;
-				float num5 = _verticies[i].Y * num * num2 / uvSpace.Height;
-				_verticies[i].Tu = num4;
-				_verticies[i].Tv = num5;
+			for (int i = 0; i < _verticies.Length; i++) {
+				_verticies[i].Tu = _verticies[i].X * widthFactor * heightFactor / uvSpace.Width;
+				_verticies[i].Tv = _verticies[i].Y * widthFactor * heightFactor / uvSpace.Height;
 			}
 		}
 
@@ -167,33 +162,31 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// </summary>
 		public void ProjectTexture(TextureElement element) {
 			Box3F bounds = Bounds;
-			RectangleF uVSpace = element.UVSpace;
-			float num = uVSpace.Width / uVSpace.Height;
-			float num2 = bounds.Width / bounds.Height;
+			RectangleF uvSpace = element.UVSpace;
+			float uvAspect = uvSpace.Width / uvSpace.Height;
+			float boundsAspect = bounds.Width / bounds.Height;
 			// Example: bounds 50x100 (ratio 0.5) into a 1x0.5 UV rect (ratio 2). The used width is
 			// 0.5 * 1 = 0.5 with a margin of 0.25, so Tu runs from 0.25 to 0.75 past the rect's X,
 			// and Tv spans the full height.
-			if (num2 < num) {
-				float num3 = num2 * uVSpace.Width;
-				float num4 = (uVSpace.Width - num3) / 2f;
-				int num5 = _verticies.Length - 1;
-				for (int i = 0; i <= num5; i = checked(i + 1)) {
-					float num6 = num4 + (_verticies[i].X - bounds.Left) / bounds.Width * num3;
-					float num7 = (_verticies[i].Y - bounds.Top) / bounds.Height * uVSpace.Height;
-					_verticies[i].Tu = uVSpace.X + num6;
-					_verticies[i].Tv = uVSpace.Y + num7;
+			if (boundsAspect < uvAspect) {
+				float usedWidth = boundsAspect * uvSpace.Width;
+				float margin = (uvSpace.Width - usedWidth) / 2f;
+				for (int i = 0; i < _verticies.Length; i++) {
+					float u = margin + (_verticies[i].X - bounds.Left) / bounds.Width * usedWidth;
+					float v = (_verticies[i].Y - bounds.Top) / bounds.Height * uvSpace.Height;
+					_verticies[i].Tu = uvSpace.X + u;
+					_verticies[i].Tv = uvSpace.Y + v;
 				}
 			} else {
 				// Example: bounds 200x100 (ratio 2) into the same 1x0.5 rect. The used height is
 				// 0.5 / 2 = 0.25 with a margin of 0.125, and Tu spans the full width.
-				float num8 = uVSpace.Height / num2;
-				float num9 = (uVSpace.Height - num8) / 2f;
-				int num10 = _verticies.Length - 1;
-				for (int j = 0; j <= num10; j = checked(j + 1)) {
-					float num11 = (_verticies[j].X - bounds.Left) / bounds.Width * uVSpace.Width;
-					float num12 = num9 + (_verticies[j].Y - bounds.Top) / bounds.Height * num8;
-					_verticies[j].Tu = uVSpace.X + num11;
-					_verticies[j].Tv = uVSpace.Y + num12;
+				float usedHeight = uvSpace.Height / boundsAspect;
+				float margin = (uvSpace.Height - usedHeight) / 2f;
+				for (int j = 0; j < _verticies.Length; j++) {
+					float u = (_verticies[j].X - bounds.Left) / bounds.Width * uvSpace.Width;
+					float v = margin + (_verticies[j].Y - bounds.Top) / bounds.Height * usedHeight;
+					_verticies[j].Tu = uvSpace.X + u;
+					_verticies[j].Tv = uvSpace.Y + v;
 				}
 			}
 		}
@@ -204,23 +197,21 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// opaque white.
 		/// </summary>
 		public CustomVertex.PositionColoredTextured[] TransformVerts(Matrix localToWorld) {
-			CustomVertex.PositionColoredTextured[] array = new CustomVertex.PositionColoredTextured[_verticies.Length];
+			CustomVertex.PositionColoredTextured[] transformed = new CustomVertex.PositionColoredTextured[_verticies.Length];
 			Vector3 vector = default(Vector3);
-			int num = _verticies.Length - 1;
-			for (int i = 0; i <= num; i = checked(i + 1)) {
-				CustomVertex.PositionColoredTextured positionColoredTextured = _verticies[i];
-				CustomVertex.PositionColoredTextured positionColoredTextured2 = positionColoredTextured;
-				vector.X = positionColoredTextured.X;
-				vector.Y = positionColoredTextured.Y;
-				vector.Z = positionColoredTextured.Z;
+			for (int i = 0; i < _verticies.Length; i++) {
+				CustomVertex.PositionColoredTextured vert = _verticies[i];
+				vector.X = vert.X;
+				vector.Y = vert.Y;
+				vector.Z = vert.Z;
 				vector.TransformCoordinate(localToWorld);
-				positionColoredTextured2.X = vector.X;
-				positionColoredTextured2.Y = vector.Y;
-				positionColoredTextured2.Z = vector.Z;
-				positionColoredTextured2.Color = Color.FromArgb(255, 255, 255, 255).ToArgb();
-				array[i] = positionColoredTextured2;
+				vert.X = vector.X;
+				vert.Y = vector.Y;
+				vert.Z = vector.Z;
+				vert.Color = Color.White.ToArgb();
+				transformed[i] = vert;
 			}
-			return array;
+			return transformed;
 		}
 
 		/// <summary>
@@ -228,41 +219,38 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// the array handed to DrawTexturedTris.
 		/// </summary>
 		public CustomVertex.PositionColoredTextured[] SetupVerts(Matrix localToWorld) {
-			CustomVertex.PositionColoredTextured[] array = TransformVerts(localToWorld);
-			CustomVertex.PositionColoredTextured[] array2 = new CustomVertex.PositionColoredTextured[checked(_polys.Length * 3)];
+			CustomVertex.PositionColoredTextured[] transformed = TransformVerts(localToWorld);
+			CustomVertex.PositionColoredTextured[] triangleVerts = new CustomVertex.PositionColoredTextured[checked(_polys.Length * 3)];
 			// A mesh with one or two vertices ignores its triangles and yields a single triangle
 			// padded with the first vertex. For example, two vertices give v0, v1, v0.
-			if (array.Length > 0 && array.Length < 3) {
-				array2 = new CustomVertex.PositionColoredTextured[3];
-				int num = array.Length - 1;
-				for (int i = 0; i <= num; i = checked(i + 1)) {
-					array2[i] = array[i];
+			if (transformed.Length > 0 && transformed.Length < 3) {
+				triangleVerts = new CustomVertex.PositionColoredTextured[3];
+				for (int i = 0; i < transformed.Length; i++) {
+					triangleVerts[i] = transformed[i];
 				}
-				int num2 = array.Length;
-				for (int num3 = 3 - 1; num2 <= num3; num2 = checked(num2 + 1)) {
-					array2[num2] = array[0];
+				for (int i = transformed.Length; i < 3; i++) {
+					triangleVerts[i] = transformed[0];
 				}
 			} else {
-				int num4 = _polys.Length - 1;
-				for (int j = 0; j <= num4; j = checked(j + 1)) {
+				for (int j = 0; j < _polys.Length; j++) {
 					Polygon polygon = _polys[j];
-					array2[checked(j * 3)] = array[polygon.V1];
-					array2[checked(j * 3 + 1)] = array[polygon.V2];
-					array2[checked(j * 3 + 2)] = array[polygon.V3];
+					triangleVerts[j * 3] = transformed[polygon.V1];
+					triangleVerts[j * 3 + 1] = transformed[polygon.V2];
+					triangleVerts[j * 3 + 2] = transformed[polygon.V3];
 				}
 			}
-			return array2;
+			return triangleVerts;
 		}
 
 		/// <summary>
 		/// A null texture page passes a null texture to the renderer.
 		/// </summary>
 		public static void Draw(Renderer renderer, CustomVertex.PositionColoredTextured[] verts, TexturePage texture, Color color) {
-			Microsoft.DirectX.Direct3D.Texture texture2 = null;
+			Microsoft.DirectX.Direct3D.Texture pageTexture = null;
 			if (texture != null) {
-				texture2 = texture.Texture;
+				pageTexture = texture.Texture;
 			}
-			renderer.DrawTexturedTris(texture2, verts, color);
+			renderer.DrawTexturedTris(pageTexture, verts, color);
 		}
 
 		/// <summary>
@@ -282,22 +270,21 @@ namespace Eldenex.Drawing.Drawing3D {
 			if (_verticies.Length == 0) {
 				return Box3F.Empty;
 			}
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MaxValue;
-			float num4 = float.MinValue;
-			float num5 = float.MinValue;
-			float num6 = float.MinValue;
-			CustomVertex.PositionColoredTextured[] verticies = _verticies;
-			foreach (CustomVertex.PositionColoredTextured positionColoredTextured in verticies) {
-				num = Math.Min(positionColoredTextured.X, num);
-				num2 = Math.Min(positionColoredTextured.Y, num2);
-				num3 = Math.Min(positionColoredTextured.Z, num3);
-				num4 = Math.Max(positionColoredTextured.X, num4);
-				num5 = Math.Max(positionColoredTextured.Y, num5);
-				num6 = Math.Max(positionColoredTextured.Z, num6);
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float minZ = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
+			float maxZ = float.MinValue;
+			foreach (CustomVertex.PositionColoredTextured vert in _verticies) {
+				minX = Math.Min(vert.X, minX);
+				minY = Math.Min(vert.Y, minY);
+				minZ = Math.Min(vert.Z, minZ);
+				maxX = Math.Max(vert.X, maxX);
+				maxY = Math.Max(vert.Y, maxY);
+				maxZ = Math.Max(vert.Z, maxZ);
 			}
-			return new Box3F(num, num2, num3, num4 - num, num5 - num2, num6 - num3);
+			return new Box3F(minX, minY, minZ, maxX - minX, maxY - minY, maxZ - minZ);
 		}
 
 		/// <summary>
@@ -308,22 +295,21 @@ namespace Eldenex.Drawing.Drawing3D {
 			if (_verticies.Length == 0) {
 				return Box3F.Empty;
 			}
-			float num = float.MaxValue;
-			float num2 = float.MaxValue;
-			float num3 = float.MaxValue;
-			float num4 = float.MinValue;
-			float num5 = float.MinValue;
-			float num6 = float.MinValue;
-			CustomVertex.PositionColoredTextured[] array = TransformVerts(mat);
-			foreach (CustomVertex.PositionColoredTextured positionColoredTextured in array) {
-				num = Math.Min(positionColoredTextured.X, num);
-				num2 = Math.Min(positionColoredTextured.Y, num2);
-				num3 = Math.Min(positionColoredTextured.Z, num3);
-				num4 = Math.Max(positionColoredTextured.X, num4);
-				num5 = Math.Max(positionColoredTextured.Y, num5);
-				num6 = Math.Max(positionColoredTextured.Z, num6);
+			float minX = float.MaxValue;
+			float minY = float.MaxValue;
+			float minZ = float.MaxValue;
+			float maxX = float.MinValue;
+			float maxY = float.MinValue;
+			float maxZ = float.MinValue;
+			foreach (CustomVertex.PositionColoredTextured vert in TransformVerts(mat)) {
+				minX = Math.Min(vert.X, minX);
+				minY = Math.Min(vert.Y, minY);
+				minZ = Math.Min(vert.Z, minZ);
+				maxX = Math.Max(vert.X, maxX);
+				maxY = Math.Max(vert.Y, maxY);
+				maxZ = Math.Max(vert.Z, maxZ);
 			}
-			return new Box3F(num, num2, num3, num4 - num, num5 - num2, num6 - num3);
+			return new Box3F(minX, minY, minZ, maxX - minX, maxY - minY, maxZ - minZ);
 		}
 
 		/// <summary>
@@ -333,8 +319,7 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// </summary>
 		public bool HitTest(Point screenPoint, Matrix localToWorld) {
 			CustomVertex.PositionColoredTextured[] verts = TransformVerts(localToWorld);
-			Polygon[] polys = _polys;
-			foreach (Polygon polygon in polys) {
+			foreach (Polygon polygon in _polys) {
 				if (polygon.PointInPoly(verts, screenPoint)) {
 					return true;
 				}
@@ -346,22 +331,21 @@ namespace Eldenex.Drawing.Drawing3D {
 		/// Appends the other mesh's vertices and triangles. The other mesh is left unchanged.
 		/// </summary>
 		public void Combine(Mesh mesh) {
-			CustomVertex.PositionColoredTextured[] array = new CustomVertex.PositionColoredTextured[checked(_verticies.Length + mesh._verticies.Length)];
-			Polygon[] array2 = new Polygon[checked(_polys.Length + mesh._polys.Length)];
-			Array.Copy(_verticies, 0, array, 0, _verticies.Length);
-			Array.Copy(mesh._verticies, 0, array, _verticies.Length, mesh._verticies.Length);
-			Array.Copy(_polys, 0, array2, 0, _polys.Length);
-			Array.Copy(mesh._polys, 0, array2, _polys.Length, mesh._polys.Length);
-			int num = mesh._polys.Length - 1;
-			for (int i = 0; i <= num; i = checked(i + 1)) {
+			CustomVertex.PositionColoredTextured[] verts = new CustomVertex.PositionColoredTextured[checked(_verticies.Length + mesh._verticies.Length)];
+			Polygon[] polys = new Polygon[checked(_polys.Length + mesh._polys.Length)];
+			Array.Copy(_verticies, 0, verts, 0, _verticies.Length);
+			Array.Copy(mesh._verticies, 0, verts, _verticies.Length, mesh._verticies.Length);
+			Array.Copy(_polys, 0, polys, 0, _polys.Length);
+			Array.Copy(mesh._polys, 0, polys, _polys.Length, mesh._polys.Length);
+			for (int i = 0; i < mesh._polys.Length; i++) {
 				// Shifts the appended indices past this mesh's vertices. For example, with 4
 				// existing vertices an appended (0,1,2) becomes (4,5,6).
-				array2[checked(i + _polys.Length)].V1 += _verticies.Length;
-				array2[checked(i + _polys.Length)].V2 += _verticies.Length;
-				array2[checked(i + _polys.Length)].V3 += _verticies.Length;
+				polys[i + _polys.Length].V1 += _verticies.Length;
+				polys[i + _polys.Length].V2 += _verticies.Length;
+				polys[i + _polys.Length].V3 += _verticies.Length;
 			}
-			_verticies = array;
-			_polys = array2;
+			_verticies = verts;
+			_polys = polys;
 			// Cleared because the vertex set changed, so Bounds recomputes on its next access.
 			_objectBounds = null;
 		}
