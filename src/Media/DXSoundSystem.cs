@@ -396,7 +396,7 @@ namespace Eldenex.Media
 
                 endWavPos += totalLength;
 
-                Int32 bitsPerSample = 0;
+                Int32 blockAlign = 0;
                 Int32 totalSamples = 0;
                 WaveFormat format = new WaveFormat();
 
@@ -416,13 +416,13 @@ namespace Eldenex.Media
                         case 0x20746D66:
                             {
                                 WavCompression compression = (WavCompression)reader.ReadUInt16();
-                                Int32 channels = (Int32)reader.ReadUInt16();
+                                Int32 channels = reader.ReadUInt16();
                                 Int32 samplesPerSecond = reader.ReadInt32();
                                 Int32 averageBytesPerSecond = reader.ReadInt32();
-                                bitsPerSample = (Int32)reader.ReadUInt16();
-                                Int32 blockAlign = (Int32)reader.ReadUInt16();
+                                blockAlign = reader.ReadUInt16();
+                                Int32 bitsPerSample = reader.ReadUInt16();
 
-                                format = new WaveFormat(channels, samplesPerSecond, blockAlign / 8);
+                                format = new WaveFormat(channels, samplesPerSecond, bitsPerSample / 8);
 
                                 if (compression != WavCompression.PCM)
                                 {
@@ -444,9 +444,9 @@ namespace Eldenex.Media
                                 }
 
                                 // A data chunk that comes before any fmt chunk leaves
-                                // bitsPerSample at zero, so this division throws
+                                // blockAlign at zero, so this division throws
                                 // DivideByZeroException.
-                                Int32 frames = (Int32)(chunkSize / bitsPerSample);
+                                Int32 frames = chunkSize / blockAlign;
                                 Byte[] data = reader.ReadBytes(checked(frames*format.BytesPerSample*format.Channels));
                                 Create(data, format);
                                 totalSamples = checked(totalSamples + frames);
