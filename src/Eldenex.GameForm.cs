@@ -45,8 +45,8 @@ namespace Eldenex {
 				correctingSize = true;
 				// Example: a 1024x768 original gives a ratio of 1.333, so a width of 800 gets a
 				// height of 600. The flag keeps SetClientSizeCore from re-entering this handler.
-				float width = (float)_orginalSize.Value.Width / (float)_orginalSize.Value.Height;
-				var height = (int)(ClientRectangle.Width / width);
+				float aspectRatio = (float)_orginalSize.Value.Width / _orginalSize.Value.Height;
+				var height = (int)(ClientRectangle.Width / aspectRatio);
 				SetClientSizeCore(ClientRectangle.Width, height);
 				correctingSize = false;
 			}
