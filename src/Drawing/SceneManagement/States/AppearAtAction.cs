@@ -60,20 +60,19 @@ namespace Eldenex.Drawing.SceneManagement.States {
 			// Without a target entity, TargetPoint is used. The entity constructors leave
 			// TargetPoint at the origin, where it is ignored.
 			if (TargetEntity == null) {
-				actor.LocalLocation = new Vector3((float)TargetPoint.X, (float)TargetPoint.Y, actor.LocalLocation.Z);
+				actor.LocalLocation = new Vector3(TargetPoint.X, TargetPoint.Y, actor.LocalLocation.Z);
 				return;
 			}
 			float y;
-			Box3F box3F = TargetEntity.ScreenBoundingBox;
+			Box3F box = TargetEntity.ScreenBoundingBox;
 			// X is always the box center. Y is the center for CENTER and the Bottom otherwise, so
 			// the default places the actor at the target's bottom-center.
 			if (Spot == AppearSpot.CENTER) {
-				y = box3F.Center.Y;
+				y = box.Center.Y;
 			} else {
-				y = box3F.Bottom;
+				y = box.Bottom;
 			}
-			PointF pointF = new PointF(box3F.Center.X, y);
-			actor.LocalLocation = new Vector3(pointF.X, pointF.Y, actor.LocalLocation.Z);
+			actor.LocalLocation = new Vector3(box.Center.X, y, actor.LocalLocation.Z);
 		}
 
 		#endregion
