@@ -252,10 +252,10 @@ namespace Eldenex.Drawing
                             {
                                 if (link.Key == link2.Key) continue;
                                 p = link2.Key.Point;
-                                Microsoft.DirectX.Vector2 v2_2 = new Microsoft.DirectX.Vector2(p.X - Point.X, p.Y - Point.Y);
-                                v2_2.Normalize();
-                                var angle = DrawingTools.AngleBetween(v1, v2_2);
-                                float val = Microsoft.DirectX.Vector2.Ccw(v1, v2_2);
+                                Microsoft.DirectX.Vector2 v2 = new Microsoft.DirectX.Vector2(p.X - Point.X, p.Y - Point.Y);
+                                v2.Normalize();
+                                var angle = DrawingTools.AngleBetween(v1, v2);
+                                float val = Microsoft.DirectX.Vector2.Ccw(v1, v2);
                                 if (val < 0)
                                 {
                                     continue;
@@ -525,9 +525,9 @@ namespace Eldenex.Drawing
         {
             if (shape == this) return 0;
             var points = Points;
-            int num = 0;
-            foreach (PointF p in points) if (shape.Contains(p)) num++;
-            return (float)num / (float)points.Count;
+            int inside = 0;
+            foreach (PointF p in points) if (shape.Contains(p)) inside++;
+            return (float)inside / points.Count;
         }
 	}
 }
