@@ -192,9 +192,9 @@ namespace Eldenex.Drawing
 		{
 			public Texture Texture { set; get; }
 
-			public TexturedPolyMode(Texture text)
+			public TexturedPolyMode(Texture texture)
 			{
-				this.Texture = text;
+				this.Texture = texture;
 			}
 
 			/// <summary>
@@ -490,7 +490,7 @@ namespace Eldenex.Drawing
 			if (!texture.Texture.Disposed)
 			{
 				_projection = Matrix.OrthoOffCenterLH(
-					0, (float)texture.Size.Width, (float)texture.Size.Height, 0, 
+					0, texture.Size.Width, texture.Size.Height, 0, 
 					_MinDepth, _MaxDepth);			
 
 				Surface target = texture.Texture.GetSurfaceLevel(0);
@@ -509,7 +509,7 @@ namespace Eldenex.Drawing
 			if ((_orginalRenderTarget != null) && (!_orginalRenderTarget.Disposed))
 			{
 				_projection = Matrix.OrthoOffCenterLH(
-					0, (float)_presentParams.BackBufferWidth, (float)_presentParams.BackBufferHeight, 0,
+					0, _presentParams.BackBufferWidth, _presentParams.BackBufferHeight, 0,
 					_MinDepth, _MaxDepth);
 
 				this._device.SetRenderTarget(0, _orginalRenderTarget);

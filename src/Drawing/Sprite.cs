@@ -180,10 +180,10 @@ namespace Eldenex.Drawing
 
 			//get and set texture rect
 			RectangleF texRect = new RectangleF(
-				(float)(ssx + _textureOffset.X) / (float)_texture.Size.Width,
-				(float)(ssy + _textureOffset.Y) / (float)_texture.Size.Height,
-				(float)w / (float)_texture.Size.Width,
-				(float)h / (float)_texture.Size.Height);
+				(float)(ssx + _textureOffset.X) / _texture.Size.Width,
+				(float)(ssy + _textureOffset.Y) / _texture.Size.Height,
+				(float)w / _texture.Size.Width,
+				(float)h / _texture.Size.Height);
 
 			//draw the sprite
 			renderer.DrawTexturedSprite(_texture.Texture, tmat, color, texRect);

@@ -218,7 +218,7 @@ namespace Eldenex.Drawing.Particles
 				float currentTime = 0;
 				// New particles are spaced evenly across the frame, so a burst is not born at a
 				// single instant.
-				float deltaTime = dt / (float)emitParticles;
+				float deltaTime = dt / emitParticles;
 
 				// _simTimes belongs to the effect, not the emitter, so Emit and Simulate must run
 				// as a pair for one emitter before another emitter uses the same effect.
@@ -260,7 +260,7 @@ namespace Eldenex.Drawing.Particles
 								// side. The third argument is InitialVelocity reduced by a random
 								// fraction of up to InitialVelocityVariance of itself, so 20 with
 								// variance 0.5 gives 10 to 20.
-								vel = new Polar3(Angle.FromRadians((float)( (float)_emmsionSpread.Radians*(-0.5 + rand.NextDouble()) )),
+								vel = new Polar3(Angle.FromRadians((float)( _emmsionSpread.Radians*(-0.5 + rand.NextDouble()) )),
 									Angle.FromDegrees(0),
 									(float)( InitialVelocity - InitialVelocity*InitialVelocityVariance*rand.NextDouble() ) );
 								
@@ -273,7 +273,7 @@ namespace Eldenex.Drawing.Particles
 							}
 							else
 							{
-								vel = new Polar3(Angle.FromRadians((float)( (float)_emmsionSpread.Radians*(-0.5 + rand.NextDouble()) )),
+								vel = new Polar3(Angle.FromRadians((float)( _emmsionSpread.Radians*(-0.5 + rand.NextDouble()) )),
 									Angle.FromRadians((float)( 2*Math.PI*rand.NextDouble() )),
 									(float)( InitialVelocity - InitialVelocity*InitialVelocityVariance*rand.NextDouble() ) );
 

@@ -124,9 +124,9 @@ namespace Eldenex.Drawing.SceneManagement.States
 			_startColor = (Color)actor.EntityColor;
 			// Only alpha changes; red, green and blue are copied from the start color.
 			_endColor = Color.FromArgb(_endAlpha,
-				(int)_startColor.R,
-				(int)_startColor.G,
-				(int)_startColor.B);
+				_startColor.R,
+				_startColor.G,
+				_startColor.B);
 
 			if (_applyToChildren)
 			{
@@ -136,9 +136,9 @@ namespace Eldenex.Drawing.SceneManagement.States
 				{
 					_childrenStartColor.Add((Color)child.EntityColor);
 					_childrenEndColor.Add(Color.FromArgb(_endAlpha,
-						(int)child.EntityColor.Value.R,
-						(int)child.EntityColor.Value.G,
-						(int)child.EntityColor.Value.B));
+						child.EntityColor.Value.R,
+						child.EntityColor.Value.G,
+						child.EntityColor.Value.B));
 				}
 			}
 		}

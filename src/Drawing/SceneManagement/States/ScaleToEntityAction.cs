@@ -68,7 +68,7 @@ namespace Eldenex.Drawing.SceneManagement.States
 				// A target 200 high and an unscaled actor 50 high give a factor of 4 on x and y,
 				// with z kept at 1. A zero actor height makes the float division give infinity or
 				// NaN.
-				float scale = ((float) screenBoundingBox.Height/ dimensions.Height);
+				float scale = (screenBoundingBox.Height/ dimensions.Height);
 				scaleVector = new Vector3(scale, scale, 1);
 			}
 			else if (this.ScaleType == ScaleType.Width)
@@ -79,7 +79,7 @@ namespace Eldenex.Drawing.SceneManagement.States
 				Size3 dimensions = actor.ScreenBoundingBox.Size;
 				actor.LocalToParent = prevLocalToParent;
 				
-				float scale = ((float)targetScreenBox.Width / dimensions.Width);
+				float scale = (targetScreenBox.Width / dimensions.Width);
 				scaleVector = new Vector3(scale, scale, 1.0f);
 			}
 			
