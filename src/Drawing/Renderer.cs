@@ -343,9 +343,9 @@ namespace Eldenex.Drawing
 		public TexturePage CreateOffsceenSurface(Size size)
 		{
 			Size newSize = AdjustTextureSize(size);
-			Texture Surface = new Texture(_device, newSize.Width, newSize.Height, 1,
+			Texture texture = new Texture(_device, newSize.Width, newSize.Height, 1,
 				Usage.RenderTarget, Format.A8R8G8B8, Pool.Default);
-			return (new TexturePage(Surface, newSize));
+			return (new TexturePage(texture, newSize));
 		}
 
 		
@@ -620,14 +620,12 @@ namespace Eldenex.Drawing
 		/// </summary>
 		public Bitmap LoadBitmapFile(string path)
 		{
-			Bitmap b;
 			using (FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
 				MemoryStream ms = new MemoryStream((int)fs.Length);
 				StreamTools.CopyStream(ms, fs, fs.Length);
 				ms.Position = 0;
-				b = (Bitmap)Bitmap.FromStream(ms);
-				return (b);
+				return (Bitmap)Bitmap.FromStream(ms);
 			}
 		}
 
@@ -670,8 +668,8 @@ namespace Eldenex.Drawing
 				// starts at y * Stride while each target row starts at y * pitch.
 				for (int y = 0; y < r.Height; ++y)
 				{
-					uint* texturePixels = (uint*)((byte*)imageBytes + (uint)((uint)pitch * y));
-					uint* pixels = (uint*)((byte*)lockedBytes + ((r.Top + y) * bd.Stride));
+					uint* texturePixels = (uint*)(imageBytes + (uint)((uint)pitch * y));
+					uint* pixels = (uint*)(lockedBytes + ((r.Top + y) * bd.Stride));
 					for (int x = 0; x < r.Width; ++x)
 					{
 						texturePixels[x] = pixels[r.Left + x];
@@ -704,7 +702,7 @@ namespace Eldenex.Drawing
 		/// </summary>
 		public TexturePage LoadTexturePage(string path)
 		{
-			using (Bitmap bitmap = (Bitmap)LoadBitmapFile(path))
+			using (Bitmap bitmap = LoadBitmapFile(path))
 			{
 				return (LoadTexturePage(bitmap));
 			}
@@ -1091,7 +1089,7 @@ namespace Eldenex.Drawing
 		public void DrawTexturedTris(
 			Texture texture, CustomVertex.PositionColoredTextured[] verts)
 		{
-			DrawTexturedTris(texture, verts, Color.FromArgb(255, 255, 255, 255));
+			DrawTexturedTris(texture, verts, Color.White);
 		}
 
 		/// <summary>
@@ -1231,7 +1229,7 @@ namespace Eldenex.Drawing
 			{
 				height = 1;
 			}
-			float height2 = height / 2f;
+			float halfHeight = height / 2f;
 
 			//watch for cut in texture
 			float MinLineLen = height / 8;
@@ -1271,7 +1269,7 @@ namespace Eldenex.Drawing
 
 				// Perpendicular to the heading and scaled to half the line height; adding and
 				// subtracting it gives the quad's two long edges.
-				Vector3 normal = new Vector3(-heading.Y * height2, heading.X * height2, 0);
+				Vector3 normal = new Vector3(-heading.Y * halfHeight, heading.X * halfHeight, 0);
 				heading *= MinLineLen;
 				Vector3 cutStart = start + heading;
 				Vector3 cutEnd = point - heading;
@@ -1475,8 +1473,8 @@ namespace Eldenex.Drawing
 			FieldInfo fld = typeof(Manager).GetField("m_lpUM", BindingFlags.Static | BindingFlags.NonPublic);
 
 			IntPtr ptrUM = new IntPtr(Pointer.Unbox(fld.GetValue(null)));
-			ID3D9 d3D9 = (ID3D9)Marshal.GetTypedObjectForIUnknown(ptrUM, typeof(ID3D9));
-			int hr = d3D9.RegisterSoftwareDevice(p_initfunc);
+			ID3D9 d3d9 = (ID3D9)Marshal.GetTypedObjectForIUnknown(ptrUM, typeof(ID3D9));
+			int hr = d3d9.RegisterSoftwareDevice(p_initfunc);
 		}
 
 		/// <summary>
