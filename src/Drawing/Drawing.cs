@@ -73,14 +73,14 @@ namespace Eldenex.Drawing
 		/// <returns></returns> 
 		public OrientedBoundingRect GetOrientedBoundingRect()
 		{
-			IShape2D[] x = GetShapes();
-			List<PointF> _points=new List<PointF>();
-			foreach( IShape2D s in x)
+			IShape2D[] shapes = GetShapes();
+			List<PointF> points=new List<PointF>();
+			foreach( IShape2D s in shapes)
 			{
 				IPointShape2D p=(IPointShape2D)s;
-				_points.AddRange(p.Points);
+				points.AddRange(p.Points);
 			}
-			return OrientedBoundingRect.FromPoints(_points);
+			return OrientedBoundingRect.FromPoints(points);
 
 		}
 

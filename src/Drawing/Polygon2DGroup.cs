@@ -79,7 +79,7 @@ namespace Eldenex.Drawing
             // that was split is tested again with its new, shorter end.
             while (node1.Next != null)
             {
-                bool foundIntersection = true;
+                bool advance = true;
                 var line1 = new LineF2D(node1.Value, node1.Next.Value);
                 for (LinkedListNode<PointF> node2 = pointList.First; node2.Next != null; node2 = node2.Next)
                 {
@@ -124,7 +124,7 @@ namespace Eldenex.Drawing
                             // added to node2's segment are handled when node1 reaches them.
                             if (addedIntersection)
                             {
-                                foundIntersection = false;
+                                advance = false;
                                 break;
                             }
                         }
@@ -138,13 +138,13 @@ namespace Eldenex.Drawing
                             if (collisionPt != node1.Value && collisionPt != node1.Next.Value)
                             {
                                 pointList.AddAfter(node1, v);
-                                foundIntersection = false;
+                                advance = false;
                                 break;
                             }
                         }
                     }
                 }
-                if (foundIntersection) node1 = node1.Next;
+                if (advance) node1 = node1.Next;
             }
 
             // Collapses runs of equal neighbours left by the inserts, so A, P, P, B becomes A, P,
@@ -470,9 +470,8 @@ namespace Eldenex.Drawing
 				
 				KeyValuePair<Node, Edge> linkPair = edgeQueue.Dequeue();
                 linkPair.Value.EdgeType = EdgeType.Unknown;
-                Node link = linkPair.Key;
 
-				curNode = link;
+				curNode = linkPair.Key;
 				if (curNode.OuterEdgeCount > 1)
 				{
 					GetPolys(polys, curNode, edgeQueue);

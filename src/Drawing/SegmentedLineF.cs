@@ -184,7 +184,7 @@ namespace Eldenex.Drawing
 		}
 
 		public void Draw(Renderer renderer, Microsoft.DirectX.Matrix mat, float depth, Color color) {
-			LineF3D[] points = new LineF3D[Points.Count - 1];
+			LineF3D[] lines = new LineF3D[Points.Count - 1];
 
 			Microsoft.DirectX.Vector3 p1 = new Microsoft.DirectX.Vector3(Points[0].X, Points[0].Y, depth);
 			p1.TransformCoordinate(mat);
@@ -195,11 +195,11 @@ namespace Eldenex.Drawing
 				
 				// Each piece runs from a point to its predecessor, all at the given depth, giving
 				// Count-1 lines.
-				points[i - 1] = new LineF3D(p2, p1);
+				lines[i - 1] = new LineF3D(p2, p1);
 				p1 = p2;
 			}
 			
-			renderer.DrawLines(points, color);
+			renderer.DrawLines(lines, color);
 		}
 		
 		#region IShape2D interface implementation
