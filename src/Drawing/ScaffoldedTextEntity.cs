@@ -267,7 +267,7 @@ namespace Eldenex.Drawing
 			{
 				// The word is lifted as it grows. With a font height of 30 and a scale of 1.2, the
 				// offset is 30 / 3 * (1.44 - 1) = 4.4 units upward; at scale 1 the offset is zero.
-				float height = temp.Y - Font.Height(_originalFontScale) / 3 * (_currentScale * _currentScale - 1);
+				float y = temp.Y - Font.Height(_originalFontScale) / 3 * (_currentScale * _currentScale - 1);
 				Color c;
 				// During playback EntityColor is ignored: the word is red while the scale is above
 				// its original scale and black otherwise.
@@ -276,7 +276,7 @@ namespace Eldenex.Drawing
 				else
 					c = Color.Black;
 
-				Font.Draw(renderer, Text, new Vector3(temp.X, height, temp.Z), c, _currentScale);
+				Font.Draw(renderer, Text, new Vector3(temp.X, y, temp.Z), c, _currentScale);
 			}
 			else
 				Font.Draw(renderer, Text, temp, (Color)EntityColor, _currentScale);

@@ -75,7 +75,7 @@ namespace Eldenex.Drawing
 		}
 		
 		public int Height() {
-			return (int) _height;
+			return _height;
 		}
 		
 		public int Height(float scale) {

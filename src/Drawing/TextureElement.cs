@@ -30,11 +30,6 @@ namespace Eldenex.Drawing
 		/// </summary>
 		public RectangleF UVSpace { 
 			get {
-				float x, y;
-				
-				x = _imageLocation.Left;
-				y = _imageLocation.Top;
-
 				// Each value is divided by the page size on its own axis, and the origin is
 				// shifted back half a texel. The origin comes from _textureOffset, not from the
 				// corner of the location rectangle. Offset (0,0) with a 32x16 region on a 256x128

@@ -42,8 +42,6 @@ namespace Eldenex.Drawing.SceneManagement {
 		}
 		
 		protected override Box3F GetBoundingBox() {
-			Matrix trans = LocalToWorld;
-
 			if (_sprite == null) {
 				return Box3F.Empty;
 			} else {
