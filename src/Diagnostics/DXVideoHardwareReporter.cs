@@ -57,10 +57,10 @@ namespace Eldenex.Diagnostics
 			try
 			{
 				writer.WriteLine("Video Hardware Details:");
-				int C = Manager.Adapters.Count;
-				writer.WriteLine("\tAdapter Count:\t" + C);
+				int adapterCount = Manager.Adapters.Count;
+				writer.WriteLine("\tAdapter Count:\t" + adapterCount);
 
-				for(int i = 0; i < C; i++)
+				for(int i = 0; i < adapterCount; i++)
 				{
 					AdapterDetails details = Manager.Adapters[i].Information;
 					// Caps are always requested for the hardware device type; if this query

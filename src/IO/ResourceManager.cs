@@ -357,7 +357,7 @@ namespace Eldenex.IO
                     FloatChannel channel = new FloatChannel();
                     // Amplitudes are keyed at fixed 1/30 second steps: value i gets time i/30, so
                     // 90 values span 0 to about 2.97 seconds.
-                    float sampleRate = 1.0f / 30.0f;
+                    float sampleInterval = 1.0f / 30.0f;
                     float currentTime = 0;
 
                     int count = reader.ReadInt32();
@@ -367,7 +367,7 @@ namespace Eldenex.IO
                         float amp = reader.ReadSingle();
 
                         channel.SetKey(currentTime, amp);
-                        currentTime += sampleRate;
+                        currentTime += sampleInterval;
                     }
 
                     tempResource = channel;

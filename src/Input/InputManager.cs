@@ -61,10 +61,10 @@ namespace Eldenex.Input
 					// A value of 1 counts as a press; any other value is delivered as a release.
 					if (key.ButtonPressedData == 1)
 					{
-						game.KeyDown((Key)offset);
+						game.KeyDown(offset);
 					}else
 					{
-						game.KeyUp((Key)offset);
+						game.KeyUp(offset);
 					}
 				}
 			}
@@ -91,10 +91,10 @@ namespace Eldenex.Input
 				foreach (BufferedData mouse in mice)
 				{
 					int button = -1;
-					int axis = 0;
-					int axis2 = 0;
+					int deltaX = 0;
+					int deltaY = 0;
 
-					switch ((int)mouse.Offset)
+					switch (mouse.Offset)
 					{
 						case (int)MouseOffset.Button0:
 							button = 0;
@@ -121,16 +121,16 @@ namespace Eldenex.Input
 							button = 7;
 							break;
 						case (int)MouseOffset.X:
-							axis = mouse.Data;
+							deltaX = mouse.Data;
 							var state = _mouse.CurrentMouseState;
 							break;
 						case (int)MouseOffset.Y:
-							axis2 = mouse.Data;
+							deltaY = mouse.Data;
 							var state2 = _mouse.CurrentMouseState;
 							break;
 
 					}
-					_point = new Point(_point.X + axis, _point.Y + axis2);
+					_point = new Point(_point.X + deltaX, _point.Y + deltaY);
 					if (button >  -1)
 					{
 						Console.WriteLine("Button " + button + (mouse.ButtonPressedData != 0 ? "Pressed": "Released"));
