@@ -79,9 +79,9 @@ namespace Eldenex.Media
                 // Frames per segment: for example, 16000 samples per second with a 0.1 second
                 // frame gives 1600. The checked arithmetic turns an oversized format into an
                 // OverflowException instead of a wrapped size.
-                int bufferCount = checked((int)( captureFormat.SamplesPerSecond * frameLength.TotalSeconds ));
+                int segmentFrames = checked((int)( captureFormat.SamplesPerSecond * frameLength.TotalSeconds ));
                 // Counts frames for the whole ring: 1600 frames times 5 segments gives 8000.
-                int numberBufferBytes = checked(bufferCount * Buffers);
+                int ringFrames = checked(segmentFrames * Buffers);
 
                 format.FormatTag = WaveFormatTag.Pcm;
                 format.SamplesPerSecond = captureFormat.SamplesPerSecond;
@@ -95,11 +95,11 @@ namespace Eldenex.Media
                 CaptureBufferDescription description = new CaptureBufferDescription();
                 description.Format = format;
                 // Ring size in bytes: 8000 frames times a block align of 2 gives 16000 bytes.
-                description.BufferBytes = checked(numberBufferBytes * blockAlign);
+                description.BufferBytes = checked(ringFrames * blockAlign);
 
                 // Segment size in bytes: 1600 frames times 2 gives 3200, so five segments tile the
                 // 16000-byte ring exactly.
-                _bufferSizeBytes = checked(bufferCount * blockAlign);
+                _bufferSizeBytes = checked(segmentFrames * blockAlign);
 
                 //
                 // Try to create the buffer, otherwise leave it null
@@ -519,18 +519,18 @@ namespace Eldenex.Media
 
                 // For 2 channels of 16 bits, block align is 2 * 16 / 8 = 4, and the average rate
                 // at 44100 Hz is 176400 bytes per second.
-                Int16 blockAlign = dxFormat.BlockAlign = checked((Int16)( dxFormat.Channels * dxFormat.BitsPerSample / 8 ));
+                dxFormat.BlockAlign = checked((Int16)( dxFormat.Channels * dxFormat.BitsPerSample / 8 ));
                 dxFormat.AverageBytesPerSecond = checked(dxFormat.BlockAlign * dxFormat.SamplesPerSecond);
 
 
-                BufferDescription Description = new BufferDescription(dxFormat);
+                BufferDescription description = new BufferDescription(dxFormat);
 
-                Description.BufferBytes = sizeBytes;
+                description.BufferBytes = sizeBytes;
 
-                Description.ControlEffects = false;// (entity <-> entity array) calculations every frame is too expensive
-                Description.ControlVolume = true;// always need to volume down sounds as it moves away from the player
+                description.ControlEffects = false;// (entity <-> entity array) calculations every frame is too expensive
+                description.ControlVolume = true;// always need to volume down sounds as it moves away from the player
 
-                _buffer = new SecondaryBuffer(Description, _owner._device);
+                _buffer = new SecondaryBuffer(description, _owner._device);
 
                 // Reports the buffer's duration to the base once the buffer exists, since
                 // TotalTime is computed from it.
